@@ -1,0 +1,62 @@
+using System;
+using System.Linq;
+using System.Windows;
+
+namespace DorreTor.Game
+{
+    /// <summary>
+    /// First tap selects a tile, a tap on another tile swaps the two, and a second tap on the
+    /// selected tile deselects it.
+    /// </summary>
+    public class PuzzleSwap : IPuzzle
+    {
+        public PuzzleSwap(IPuzzleRoot parent) : base(parent) 
+        {
+            this.PuzzleMode = PuzzleType.Swap;
+        }
+        public override void ManipulationCompleted(Point e)
+        {
+            Root.PlaySound(Sound.SoundType.Press);
+            // The press sound plays even when the tap hits no tile.
+            PuzzleItem m = Get(CalculateIndex(e));
+            if (m != null)
+            {
+                PuzzleItem t = null;
+                foreach (PuzzleItem n in Root.Puzzles)
+                {
+                    // Every tile is lowered while the selected one is searched for, so only the
+                    // pair being swapped is raised.
+                    n.CanvasZIndex(0);
+                    if (n.IsSelected)
+                    {
+                        t = n;
+                    }
+                }
+                if (m == t)
+                {
+                    m.IsSelected = false;
+                }
+                else
+                {
+                    if (t != null)
+                    {
+                        t.CanvasZIndex(1);
+                        m.CanvasZIndex(1);
+                        // t's slot is saved first because MoveWithAnim overwrites Index.
+                        int tempIndex = t.Index;
+                        t.MoveWithAnim(m.Index);
+                        m.MoveWithAnim(tempIndex);
+                        t.IsSelected = false;
+                        Root.StartAnmi();
+                        // Only a swap counts as a step. Selecting and deselecting do not.
+                        Root.Step();
+                    }
+                    else
+                    {
+                        m.IsSelected = true;
+                    }
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,109 @@
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+
+using DorreTor.Module;
+using DorreTor.Api;
+using DorreTor.Data;
+namespace DorreTor
+{
+    /// <summary>
+    /// 作品列表
+    /// </summary>
+    public partial class List : CustomPage
+    {
+        protected ListData data { get; set; }
+
+        public List()
+        {
+            InitializeComponent();
+            data = new ListData();
+            data.TagsTabEvent += new ListData.TagsTabDelegate(data_TagsTabEvent);
+            this.DataContext = data;
+        }
+        /// <summary>
+        /// Releases the ListData when the page is destroyed.
+        /// </summary>
+        protected override void Destory()
+        {
+            data.Destroy();
+        }
+        /// <summary>
+        /// Used for category pages: the title is set before loading starts from the given url.
+        /// </summary>
+        public List(string url, string title) : this()
+        {
+            data.Title = title;
+            data.start(url);
+        }
+
+        void data_TagsTabEvent(bool recommend, bool category)
+        {
+            // A tab is removed only when its flag is false, so tabs are never added back here.
+            if (category == false) tabControl1.Items.Remove(tabItem4);
+            if (recommend == false) tabControl1.Items.Remove(tabItem3);
+        }
+
+        private void tagList_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            var list = sender as ListBox;
+            if (list.SelectedIndex == -1) return;
+
+            ApiTag item = list.SelectedItem as ApiTag;
+            // A tag opens a new nested List page for that tag's url and name.
+            App.NavigationWindow.Navigate(new List(item.url, item.name));
+            list.SelectedIndex = -1;
+        }
+
+        private void btnBack_Click(object sender, RoutedEventArgs e)
+        {
+            App.NavigationWindow.GoBack();
+        }
+
+        private void listbox1_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // The -1 guard skips the event raised by the reset below. Clearing the selection lets
+            // the same item be picked again.
+            var list = sender as ListBox;
+            if (list.SelectedIndex == -1) return;
+
+            ApiItem item = list.SelectedItem as ApiItem;
+            // Each tab passes its own list and url to Detail.
+            App.NavigationWindow.Navigate(new Detail(data.NewestList, item,data.newestUrl));
+            list.SelectedIndex = -1;
+        }
+
+        private void listbox2_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            var list = sender as ListBox;
+            if (list.SelectedIndex == -1) return;
+
+            ApiItem item = list.SelectedItem as ApiItem;
+            App.NavigationWindow.Navigate(new Detail(data.HotList, item,data.hotUrl));
+            list.SelectedIndex = -1;
+        }
+
+        private void listbox3_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            var list = sender as ListBox;
+            if (list.SelectedIndex == -1) return;
+
+            ApiItem item = list.SelectedItem as ApiItem;
+            App.NavigationWindow.Navigate(new Detail(data.RecommendList, item,data.recommendUrl));
+            list.SelectedIndex = -1;
+        }
+
+        private void colorList_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            var list = sender as ListBox;
+            if (list.SelectedIndex == -1) return;
+            SelectColor item = list.SelectedItem as SelectColor;
+            // A reload starts only when a previous colour was deselected. The first selection,
+            // with nothing removed, starts no load.
+            if (e.RemovedItems.Count > 0)
+            {
+                data.start(item.Url);
+            }
+        }
+    }
+}

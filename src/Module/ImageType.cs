@@ -1,0 +1,14 @@
+namespace DorreTor.Module
+{
+	/// <summary>
+	/// Unknown is 0, so an unset ImageType field reads as Unknown.
+	/// </summary>
+	public enum ImageType
+	{
+		Unknown,
+		Jepg,
+		Png,
+		Webp
+	}
+
+}

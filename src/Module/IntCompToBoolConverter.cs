@@ -1,0 +1,37 @@
+using System;
+using System.Windows;
+using System.Windows.Data;
+
+namespace DorreTor.Module
+{
+    public class IntCompToBoolConverter : IValueConverter
+    {
+        #region IValueConverter Members
+
+        /// <summary>
+        /// Non-int values and non-string parameters give false.
+        /// </summary>
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            if (value is int && parameter is string)
+            {
+                return (int)value == int.Parse((string)parameter);
+            }
+            else
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Returns the parameter's number whatever the value is; the parameter must parse as an
+        /// int.
+        /// </summary>
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            return int.Parse((string)parameter);
+        }
+
+        #endregion
+    }
+}
