@@ -17,8 +17,6 @@ using DorreTor.Api;
 using DorreTor.Data;
 using DorreTor.Module;
 using DorreTor.Properties;
-using DorreTor.UITools;
-using DorreTor.UserControls;
 
 
 namespace DorreTor

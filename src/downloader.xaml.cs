@@ -1,6 +1,5 @@
 using DorreTor.Api;
 using DorreTor.Data;
-using DorreTor.Model;
 using DorreTor.Module;
 using System.Windows;
 using System.Windows.Controls;

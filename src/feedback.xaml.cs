@@ -1,6 +1,4 @@
 using DorreTor.Api;
-using DorreTor.Effect;
-using DorreTor.Model;
 using DorreTor.Module;
 using System;
 using System.Windows;

@@ -1,5 +1,4 @@
 using DorreTor.Api;
-using DorreTor.Model;
 using DorreTor.Module;
 using System;
 using System.Collections.Generic;

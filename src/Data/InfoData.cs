@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using DorreTor.Api;
 using DorreTor.Module;
 using System.Runtime.Serialization.Json;
-using DorreTor.UITools;
 using System.Windows;
 
 namespace DorreTor.Data

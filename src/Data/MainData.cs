@@ -24,7 +24,7 @@ namespace DorreTor.Data
                 // Assign fields directly, not through the setters, so loading does not write the
                 // same values back to the registry.
                 background = (string)RegistryHelper.Get("background", null);
-                opacity = (double)RegistryHelper.Get("backgroundOpacity", 0.5f);
+                opacity = (double)RegistryHelper.Get("backgroundOpacity", 0.5);
                 blur = (int)RegistryHelper.Get("backgroundBlur", 5);
                 // Random mode sets Background through its setter, which raises BackgroundImage
                 // itself. If no path is returned, nothing is raised.

@@ -1,4 +1,3 @@
-using DorreTor.Model.Game;
 using System.Collections.Generic;
 
 namespace DorreTor.Game

@@ -11,7 +11,6 @@ using System.Windows.Threading;
 using System.Windows.Media.Imaging;
 using System.IO;
 using System.Collections.Generic;
-using DorreTor.File;
 using System.ComponentModel;
 using DorreTor.Module;
 using DorreTor.Api;

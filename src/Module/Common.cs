@@ -131,7 +131,7 @@ namespace DorreTor.Module
             }
             return ret;
         }
-        public static Stream ConvertStreamToMemory(Stream stream)
+        public static MemoryStream ConvertStreamToMemory(Stream stream)
         {
             var ms = new MemoryStream();
             Common.ConvertStreamToStream(stream, ms);

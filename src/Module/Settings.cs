@@ -1,4 +1,3 @@
-using DorreTor.Bing;
 using System.IO;
 using System.IO.Compression;
 
@@ -34,7 +33,7 @@ namespace DorreTor.Module
         /// <param name="key">设置项</param>
         /// <param name="def">默认值</param>
         /// <returns>设置值</returns>
-        public static T Get<T>(string key, T def)
+        public static T Get<T>(string key, T def = default(T))
         {
             // 读取设置文件
             var path = Path.Combine(SettingPath, key.GetHashCode().ToString("x"));
