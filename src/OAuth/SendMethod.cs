@@ -1,0 +1,18 @@
+using System.Reflection;
+
+namespace DorreTor.OAuth
+{
+    /// <summary>
+    /// A share menu entry built by Auth.updateMethod. method is the sender's
+    /// (string image, string url, string content, Action&lt;IResult&gt;) method that source runs,
+    /// and token is the account's oauth_url, where an expired sign-in is renewed.
+    /// </summary>
+    public class SendMethod
+    {
+        public ISend source { get; set; }
+        public MethodInfo method { get; set; }
+        public string id { get; set; }
+        public string name { get; set; }
+        public string token { get; set; }
+    }
+}
