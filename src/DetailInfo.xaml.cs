@@ -85,7 +85,7 @@ namespace DorreTor
           
         }
 
-        private static bool IsWebOrAppLink(string link)
+        internal static bool IsWebOrAppLink(string link)
         {
             System.Uri uri;
             return !string.IsNullOrEmpty(link)

@@ -36,6 +36,7 @@ namespace DorreTor
 
         private void CancelClick(object sender, RoutedEventArgs e)
         {
+            HttpDownloader.Current.Cancel(((FrameworkElement)sender).DataContext as HttpOperation);
         }
     }
 }
