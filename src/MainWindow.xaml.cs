@@ -83,6 +83,7 @@ namespace DorreTor
 
             // Saved downloads are loaded at startup and saved again in OnClosing.
             DorreTor.Module.HttpDownloader.Current.Load();
+            frame1.Navigate(new Welcome());
         }
 
         void sizeTimer_Tick(object sender, EventArgs e)
