@@ -93,6 +93,8 @@ namespace DorreTor.Data
             RecommendList = new ObservableCollection<ApiItem>();
             TagList = new ObservableCollection<ApiTag>();
             Colors = new ObservableCollection<SelectColor>();
+            // No colour is selected until the first page names one (the list binds this index).
+            SelectColorIndex = -1;
             NewestScrollCommand = new ScrollViewerMonitor.DelegateCommand((obj) =>
             {
                 request(newestUrl, TRequestType.KNewest);

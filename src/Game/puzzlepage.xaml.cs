@@ -522,12 +522,12 @@ namespace DorreTor.Game
 
         double IPuzzleRoot.WindowWidth
         {
-            get { return this.WindowWidth; }
+            get { return RootPanel.ActualWidth; }
         }
 
         double IPuzzleRoot.WindowHeight
         {
-            get { return this.WindowHeight; }
+            get { return RootPanel.ActualHeight; }
         }
 
         #endregion
