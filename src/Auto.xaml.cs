@@ -86,7 +86,7 @@ namespace DorreTor
 
         void Auto_SourceInitialized(object sender, EventArgs e)
         {
-            hook.Start(notify.targetNotifyIcon);
+            hook.Start(notify == null ? null : notify.targetNotifyIcon);
             mainHandle = new WindowInteropHelper(this).Handle;
             // The window is hidden right away and appears only while the pointer is over the tray
             // icon.

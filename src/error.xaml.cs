@@ -16,11 +16,12 @@ namespace DorreTor
             InitializeComponent();
 
             model = ErrorInfomation.FromTempFile();
-            // With no saved report or no connection the window closes at once; otherwise it stays
-            // open until sending finishes.
+            // With no saved report or no connection the window closes as soon as it is shown (a
+            // window closed before Show cannot be shown); otherwise it stays open until sending
+            // finishes.
             if (model == null || !Win32Api.IsInternetConnected)
             {
-                this.Close();
+                this.Dispatcher.BeginInvoke(new Action(() => this.Close()));
             }
             else
             {

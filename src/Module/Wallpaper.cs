@@ -439,7 +439,7 @@ namespace DorreTor.Module
                             }
                             else
                             {
-                                fullDestFileName.Create();
+                                fullDestFileName.Create().Close();
                             }
                         }
                         catch (Exception ex)
