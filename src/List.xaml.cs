@@ -37,6 +37,18 @@ namespace DorreTor
             data.start(url);
         }
 
+        /// <summary>
+        /// 最热 and 推荐 ask for their first page when shown while still empty; the end of each
+        /// list asks for the pages after it. The inner lists raise the same routed event, so only
+        /// the tab control's own changes count.
+        /// </summary>
+        private void tabControl1_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (e.OriginalSource != tabControl1) return;
+            if (tabItem2.IsSelected && data.HotList.Count == 0) data.request(ListData.TRequestType.KHot);
+            if (tabItem3.IsSelected && data.RecommendList.Count == 0) data.request(ListData.TRequestType.KRecommend);
+        }
+
         void data_TagsTabEvent(bool recommend, bool category)
         {
             // A tab is removed only when its flag is false, so tabs are never added back here.
