@@ -45,8 +45,8 @@ namespace ScrollViewerMonitor
 			{
 				return;
 			}
-			// A template's ScrollViewer exists only once the element is loaded; Loaded comes again
-			// whenever the element returns to the tree, and Hook then keeps the one it found.
+			// Loaded comes again whenever the element returns to the tree, and Hook then keeps the
+			// ScrollViewer it found.
 			element.Loaded += new RoutedEventHandler(Element_Loaded);
 			if (element.IsLoaded)
 			{
@@ -64,6 +64,10 @@ namespace ScrollViewerMonitor
 			ScrollViewer viewer = element as ScrollViewer;
 			if (viewer == null)
 			{
+				// An element that is collapsed when it loads has no template yet, and a later
+				// show raises no second Loaded: the template is applied here, so its ScrollViewer
+				// is there to hook.
+				element.ApplyTemplate();
 				viewer = Common.FindChildOfType<ScrollViewer>(element);
 			}
 			ScrollViewer old = (ScrollViewer)element.GetValue(ScrollViewerProperty);
