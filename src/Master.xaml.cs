@@ -13,8 +13,8 @@ using DorreTor.OAuth;
 namespace DorreTor
 {
     /// <summary>
-    /// The main page: one tab per area, all joined to MasterData. Back navigation is refused
-    /// while it is shown, so it stays the root of the journal.
+    /// The main page: one tab per area, all joined to MasterData. It is the root of the journal:
+    /// the splash pages before it are dropped from it, and the title bar's back is refused here.
     /// </summary>
     public partial class Master : CustomPage
     {
@@ -66,6 +66,8 @@ namespace DorreTor
                 return;
             }
             inited = true;
+            // No back step (Backspace, Alt+Left or the mouse's back button) returns to the splash.
+            while (App.NavigationWindow.CanGoBack) App.NavigationWindow.RemoveBackEntry();
 
             App.CurrentApp.Data.Init();
             Auth.Current.InitFromUrl();
