@@ -70,11 +70,18 @@ namespace DorreTor.Data
             RegistWatcher();
         }
 
+        /// <summary>
+        /// A listing of the old folder ends here; one that was started lists the new folder.
+        /// </summary>
         private void Common_ImageFolderChanged()
         {
             LocalData.Clear();
+            var listing = pendding != null;
             pendding = null;
             RegistWatcher();
+            this.NotifyPropertyChanged(p => p.SaveFolder);
+            this.NotifyPropertyChanged(p => p.HasSaveFolder);
+            if (listing) RequestLocal();
         }
 
         private void RegistWatcher()
@@ -283,7 +290,8 @@ namespace DorreTor.Data
                     catch { }
                 }
 
-                var timer = new DispatcherTimer();
+                if (timer != null) timer.Stop();
+                timer = new DispatcherTimer();
                 timer.Interval = TimeSpan.FromMilliseconds((250));
                 timer.Tick += new EventHandler(timer_Tick);
                 timer.Start();
@@ -526,6 +534,11 @@ namespace DorreTor.Data
         private Regex regex = new Regex(@"\d{5,9}[,-]\d{3}");
 
         private Queue<FileInfo> pendding;
+
+        /// <summary>
+        /// Fills LocalData from pendding.
+        /// </summary>
+        private DispatcherTimer timer;
 
         private string downloadTitle;
 
