@@ -182,12 +182,12 @@ namespace DorreTor
                 return;
             }
             
-            // Only a successful download re-arms the timer, so after an error no further slide
-            // appears.
+            // Only a successful download on a page still shown re-arms the timer, so after an
+            // error, or once the page is left, no further slide appears.
             var c = Http.Create(true);
             c.DownloadDataCompleted += ((s, e) =>
             {
-                if (e.Error == null)
+                if (e.Error == null && IsLoaded)
                 {
                     string f = Path.Combine(Common.SettingsFolder, "film.jpg");
                     // WebP is decoded and re-encoded as JPEG at quality 90 before writing. Other
@@ -248,7 +248,8 @@ namespace DorreTor
 
             index++;
             // At the end of the list a looping show restarts at 0. Otherwise a toast appears and a
-            // one-shot timer goes back after Sleep seconds. Either way, loading more is skipped.
+            // one-shot timer goes back after Sleep seconds, unless the page was left meanwhile.
+            // Either way, loading more is skipped.
             if (index >= mList.Count)
             {
                 if (IsLoop)
@@ -265,7 +266,7 @@ namespace DorreTor
                     t.Tick += ((s, e2) =>
                     {
                         t.Stop();
-                        NavigationService.GoBack();
+                        if (IsLoaded) NavigationService.GoBack();
                     });
                     t.Start();
                 }
