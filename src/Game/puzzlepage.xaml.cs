@@ -212,6 +212,27 @@ namespace DorreTor.Game
         private void Reset()
         {
             int[] s = erraLen(puzzle.BlockMode ? 1 : 0, 16);
+            if (puzzle.BlockMode)
+            {
+                // The blank starts and ends in slot 0, so sliding solves only an even deal. An
+                // odd one swaps tile 1 with a tile b where neither lands on its own slot.
+                int inversions = 0;
+                for (int i = 1; i < s.Length; i++)
+                {
+                    for (int j = i + 1; j < s.Length; j++)
+                    {
+                        if (s[i] > s[j]) inversions++;
+                    }
+                }
+                if (inversions % 2 == 1)
+                {
+                    int b = 2;
+                    while (s[b] == 1 || b == s[1]) b++;
+                    int t = s[1];
+                    s[1] = s[b];
+                    s[b] = t;
+                }
+            }
             for (int i = 0; i < s.Length; i++)
             {
                 Puzzles[i].IsSelected = puzzle.BlockMode ? i == 0 : false;
