@@ -172,6 +172,12 @@ namespace DorreTor.OAuth
         #endregion C#->JS
 
         public class ScreenSize {
+            /// <summary>
+            /// DataContractJsonSerializer writes only types with a parameterless constructor.
+            /// </summary>
+            public ScreenSize() {
+            }
+
             public ScreenSize(double w, double h) {
                 width = (int)w;
                 height = (int)h;

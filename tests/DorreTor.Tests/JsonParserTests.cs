@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using DorreTor.Api;
 using DorreTor.Module;
+using DorreTor.OAuth;
 using Xunit;
 
 namespace DorreTor.Tests
@@ -43,6 +44,12 @@ namespace DorreTor.Tests
             Assert.Equal("12", home.data[0].Loved);
             Assert.Equal("http://d", home.special[0].detail);
             Assert.Equal("http://n", home.link.next);
+        }
+
+        [Fact]
+        public void EncodesTheScreenSizeForTheLoginPage()
+        {
+            Assert.Equal("{\"height\":1080,\"width\":1920}", JsonParser.Encode(new ScriptNotify.ScreenSize(1920, 1080)));
         }
 
         [Theory]
