@@ -308,7 +308,9 @@ namespace DorreTor.OAuth
 
         public CookieContainer GetCookieContainer(string url) {
             Uri u = new Uri(url);
-            if (u.Host.LastIndexOf(Module.Http.Host.Host) == u.Host.Length - Module.Http.Host.Host.Length) {
+            // Only the service host and its subdomains get the login cookie.
+            string host = Module.Http.Host.Host;
+            if (u.Host.Equals(host, StringComparison.OrdinalIgnoreCase) || u.Host.EndsWith("." + host, StringComparison.OrdinalIgnoreCase)) {
                 CookieJar.SetCookies(new Uri(string.Format("{0}://{1}", u.Scheme, u.Host)), string.Format("lwc={0}", Cookie));
             }
 
