@@ -137,6 +137,8 @@ namespace DorreTor.OAuth
             }
 
             this.methods.Clear();
+            // The share menu is built from methods, so it is built again on the next share.
+            ShareMenu = null;
 
             foreach (var oauth in this.oAuth.oauth) {
                 if (this.Reflection.ContainsKey(oauth.source)) {
