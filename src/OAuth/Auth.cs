@@ -238,7 +238,10 @@ namespace DorreTor.OAuth
                 url = item.user.love.remove;
             }
 
+            // Queued while the request runs, so a second tap on the same item sends nothing.
+            FavQueue[item.key] = item;
             Module.Http.Post(url, data, (json) => {
+                FavQueue.Remove(item.key);
                 string msg = string.Empty;
                 bool isLoved = false;
 
