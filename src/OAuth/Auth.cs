@@ -348,11 +348,13 @@ namespace DorreTor.OAuth
             }
 
             string[] queryArray = query.Split(new char[] { '&' }, StringSplitOptions.RemoveEmptyEntries);
+            // A list of pairs, so a parameter that repeats keeps each value; any lwc is replaced.
             var dict = queryArray.Select(q => { return q.Split('=');})
-                .ToDictionary(k => k[0], v => v.Length > 1 ? v[1] : string.Empty);
+                .Where(k => k[0] != "lwc")
+                .Select(k => new KeyValuePair<string, string>(k[0], k.Length > 1 ? k[1] : string.Empty)).ToList();
 
             
-            dict["lwc"] = Cookie;
+            dict.Add(new KeyValuePair<string, string>("lwc", Cookie));
 
             var values = dict.Select(kv => { return string.Format("{0}={1}", kv.Key, kv.Value); });
             builder.Query = string.Join("&", values.ToArray());
