@@ -203,6 +203,8 @@ namespace DorreTor
                 var myResponse = (myRequest.GetResponse() as HttpWebResponse);
                 if (myResponse.StatusCode == HttpStatusCode.OK || myResponse.StatusCode == HttpStatusCode.PartialContent)
                 {
+                    // A server that ignores the range sends the whole file, which replaces the part.
+                    if (myResponse.StatusCode == HttpStatusCode.OK) current = 0;
                     using (Stream sr = myResponse.GetResponseStream())
                     {
                         Int64 totalBytes = Int64.Parse(myResponse.Headers[HttpResponseHeader.ContentLength]) + (Int64)current;
