@@ -268,7 +268,12 @@ namespace DorreTor
                         streamWriter.Flush();
                     }
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    // Without the batch file nothing would update, so the app stays open.
+                    MessageBox.Show("更新失败：" + ex.Message, "爱壁纸HD");
+                    return;
+                }
                 Process.Start(batFile);
                 App.exit = true;
                 this.Shutdown();
