@@ -49,7 +49,7 @@ namespace DorreTor
         public static RequestCachePolicy Cache { get; set; }
 
         public ApiRoot Api { get; set; }
-        public IList<int> SourceIds;
+        public IList<string> SourceIds;
         public ApiStart ApiStart { get; set; }
         public ApiInit ApiInit { get; set; }
         public ApiHome ApiHome { get; set; }
@@ -61,7 +61,7 @@ namespace DorreTor
             App.CurrentApp = this;
             this.DispatcherUnhandledException += new DispatcherUnhandledExceptionEventHandler(Application_DispatcherUnhandledException);
             Cache = new RequestCachePolicy(RequestCacheLevel.Revalidate);
-            this.SourceIds = new List<int>();
+            this.SourceIds = new List<string>();
         }
         private Mutex mutext;
         public bool IsExit = false;

@@ -548,10 +548,10 @@ namespace DorreTor.Data
                         break;
                 }
 
-                //发送下载统计
-                if (!App.CurrentApp.SourceIds.Contains(index))
+                //发送下载统计，每张只发一次
+                if (!App.CurrentApp.SourceIds.Contains(Items[index].key))
                 {
-                    App.CurrentApp.SourceIds.Add(index);
+                    App.CurrentApp.SourceIds.Add(Items[index].key);
                     Http.Get(Items[index].dlview, (html) =>
                     {
                     });
