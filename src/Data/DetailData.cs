@@ -318,9 +318,9 @@ namespace DorreTor.Data
             ImageQueue.Queue(_image, Items[current].image.small, (int)disp.Width);
 
             Uri _smalluri = new Uri(Items[current].image.small);
-            // Only http items load the big image, fetch more pages and prefetch. Other schemes,
-            // such as local files, stop after the small image.
-            if (_smalluri.Scheme == "http")
+            // Only http and https items load the big image, fetch more pages and prefetch. Other
+            // schemes, such as local files, stop after the small image.
+            if (_smalluri.Scheme == Uri.UriSchemeHttp || _smalluri.Scheme == Uri.UriSchemeHttps)
             {//载入大图      
                 IsLoadBig = true;
 
