@@ -151,6 +151,7 @@ namespace DorreTor {
         DispatcherTimer mTimer = null;
         DispatcherTimer mTipTimer = null;
         string mNumber = null;
+        bool mLeft = false;
         string UUID = Common.GetUUID();
         string channel = Common.GetChannel();
         Size disp = Common.GetDisplaySize();
@@ -237,6 +238,10 @@ namespace DorreTor {
                     // parse result.
                     App.CurrentApp.ApiHome = json.Parse<Api.ApiHome>(); //请求解码
                     this.Dispatcher.BeginInvoke(new Action(() => {
+                        // A page the user already left starts nothing more.
+                        if (this.mLeft) {
+                            return;
+                        }
                         // Without a splash number, WelcomeAd.Set() with no root only checks
                         // whether an ad is current, and nothing is painted here. With a number,
                         // the tips stop and the number panel shows for two seconds unless the user
@@ -265,10 +270,14 @@ namespace DorreTor {
         }
 
         /// <summary>
-        /// Both timers are stopped so that no late tick changes text or navigates again after
-        /// leaving.
+        /// Only the first call navigates: a tap, the button or a late last response can each
+        /// call this. Both timers are stopped so that no late tick changes text after leaving.
         /// </summary>
         private void Go(Page page) {
+            if (this.mLeft) {
+                return;
+            }
+            this.mLeft = true;
             if (this.mTimer != null) {
                 this.mTimer.Stop();
             }
