@@ -196,11 +196,10 @@ namespace DorreTor
             User.Visibility = (e.Content is Welcome || e.Content is WelcomeAd) ? Visibility.Hidden : Visibility.Visible;
             btnSetup.Visibility = (e.Content is Welcome || e.Content is Setup || e.Content is WelcomeAd) ? Visibility.Hidden : Visibility.Visible;
 
-            // This reads the arguments stored by frame1_Navigating, not e, so the layout follows
-            // the navigation that was replayed.
-            if (_navArgs.Content is CustomPage)
+            // The layout follows the page that was navigated to.
+            if (e.Content is CustomPage)
             {
-                var page = (CustomPage)_navArgs.Content;
+                var page = (CustomPage)e.Content;
                 BottomBar.Content = page.BottomBar;
                 bottomBar.Visibility = page.BottomBar == null ? Visibility.Collapsed : Visibility.Visible;
 
