@@ -45,9 +45,9 @@ namespace DorreTor
 
 
                 // Each cached ad is shown once: its entry is removed and the settings are saved
-                // only if something was removed.
+                // only if something was removed. With no saved ads there is nothing to remove.
                 Dictionary<string,ApiExchangeApp> dict = Settings.Get<Dictionary<string, ApiExchangeApp>>("ad.preview");
-                if (dict.Remove(app.key))
+                if (dict != null && dict.Remove(app.key))
                 {
                     Settings.Set<Dictionary<string, ApiExchangeApp>>("ad.preview", dict);
                 }
@@ -56,14 +56,16 @@ namespace DorreTor
         }
 
         /// <summary>
-        /// Loads the cached picture file named by the app key. WebP is detected from mApp.image,
-        /// not from the file contents.
+        /// Loads the cached picture file named by the app key, if it is there. WebP is detected from
+        /// mApp.image, not from the file contents.
         /// </summary>
         void SetImage()
         {
             DirectoryInfo dir = new DirectoryInfo(Path.Combine(Common.SettingsFolder, "ad.preview"));
             if(dir.Exists){
                 FileInfo fi = new FileInfo(Path.Combine(dir.FullName, mApp.key));
+                // Without its cached picture the pop-up keeps its plain background.
+                if (!fi.Exists) return;
                 using (FileStream stream = new FileStream(fi.FullName, FileMode.Open))
                 {
                     try
