@@ -317,6 +317,7 @@ namespace DorreTor
 
         protected override void OnClosed(EventArgs e)
         {
+            timer.Stop();
             hook.Stop();
             if (notify != null)
                 notify.Dispose();
@@ -343,6 +344,7 @@ namespace DorreTor
                     Win32Api.SetForegroundWindow(p.MainWindowHandle);
                     hasDown = false;
                 }
+                p.Dispose();
             }
             if (hasDown)
             {
@@ -350,6 +352,7 @@ namespace DorreTor
                 System.Diagnostics.Process process = new System.Diagnostics.Process();
                 process.StartInfo.FileName = System.Windows.Forms.Application.ExecutablePath;
                 process.Start();
+                process.Dispose();
             }
         }
     }
