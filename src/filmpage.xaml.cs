@@ -282,6 +282,8 @@ namespace DorreTor
                 var url = mUrl;
                 JsonParser.ParseUrl<ApiList>(url, (list) =>
                 {
+                    // A failed load keeps mUrl, so a later slide asks again.
+                    if (list == null) return;
                     if (list.data != null)
                     {
                         foreach (var l in list.data)
