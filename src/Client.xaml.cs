@@ -26,9 +26,9 @@ namespace DorreTor
         {
             get
             {
-                // Windows 8 reports version 6.2, so this is true for 6.2 and 6.3.
+                // Windows 8 reports version 6.2, so this is true for 6.2, 6.3 and any later version.
                 Version os = Environment.OSVersion.Version;
-                return os.Major >= 6 && os.Minor >= 2;
+                return os.Major > 6 || (os.Major == 6 && os.Minor >= 2);
             }
         }
 
