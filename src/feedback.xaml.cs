@@ -27,8 +27,8 @@ namespace DorreTor
         }
 
         /// <summary>
-        /// Blocks a second post while one is in flight; it is cleared only in the completion
-        /// callback.
+        /// Blocks a second post while one is in flight; it is cleared in the completion callback,
+        /// or at once when the post could not be started.
         /// </summary>
         bool feedbacking = false;
         private void btnSend_Click(object sender, RoutedEventArgs e)
@@ -58,6 +58,8 @@ namespace DorreTor
                 }
                 catch
                 {
+                    // Nothing was sent, so a later send is let through.
+                    feedbacking = false;
                 }
             }
             else
