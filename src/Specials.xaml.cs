@@ -48,9 +48,13 @@ namespace DorreTor
 
 		private void Specials_Loaded(object sender, RoutedEventArgs a)
 		{
-			// Runs only on the first load, so returning to the page doesn't add another ad
-			// control.
-			this.Loaded -= new RoutedEventHandler(Specials_Loaded);
+			// Returning to the page puts back the ad control that Unloaded took off the shared
+			// panel, rather than adding another.
+			if (this.AdCtrl != null)
+			{
+				App.Root.AdPanel.Children.Add(this.AdCtrl);
+				return;
+			}
 
 			this.AdCtrl = new AdControl();
 			this.AdCtrl.HorizontalAlignment = System.Windows.HorizontalAlignment.Right;
@@ -62,8 +66,13 @@ namespace DorreTor
 			this.AdCtrl.Loaded += (s, e) =>
 			{
 				// The ad stays hidden until the list data arrives, and it is reset only when ads
-				// came back.
+				// came back. Once a page has come, a later load only shows its ads again.
 				this.AdCtrl.AdHide();
+				if (Data.Ad != null)
+				{
+					this.AdCtrl.AdReset();
+					return;
+				}
 
 				Data.request(mUrl, () =>
 				{
