@@ -172,7 +172,7 @@ namespace DorreTor
 						}
 					}
 
-					if (!string.IsNullOrEmpty(list.link.next))
+					if (list.link != null && !string.IsNullOrEmpty(list.link.next))
 					{
 						Download(list.link.next);
 						return;

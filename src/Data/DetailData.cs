@@ -148,7 +148,7 @@ namespace DorreTor.Data
                             {
                                 Items.Add(list.data[i]);
                             }
-                            NextUrl = list.link.next;
+                            NextUrl = list.link != null ? list.link.next : string.Empty;
                         }
                         this.Busy = false;
                     });

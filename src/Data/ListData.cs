@@ -234,9 +234,9 @@ namespace DorreTor.Data
                             recommendUrl = list.url.recommend;
                         }
 
-                        // next replaces the stored URL. When it is empty, later scrolls stop
-                        // requesting.
-                        newestUrl = list.link.next;
+                        // next replaces the stored URL. When it is empty or missing, later scrolls
+                        // stop requesting.
+                        newestUrl = list.link != null ? list.link.next : string.Empty;
                         foreach (var i in list.data)
                         {
                             this.NewestList.Add(i);
@@ -247,7 +247,7 @@ namespace DorreTor.Data
                         this.NotifyPropertyChanged(o => o.EmptyNewest);
                         break;
                     case TRequestType.KHot:
-                        hotUrl = list.link.next;
+                        hotUrl = list.link != null ? list.link.next : string.Empty;
                         foreach (var i in list.data)
                         {
                             this.HotList.Add(i);
@@ -256,7 +256,7 @@ namespace DorreTor.Data
                         this.NotifyPropertyChanged(o => o.EmptyTop);
                         break;
                     case TRequestType.KRecommend:
-                        recommendUrl = list.link.next;
+                        recommendUrl = list.link != null ? list.link.next : string.Empty;
                         foreach (var i in list.data)
                         {
                             this.RecommendList.Add(i);

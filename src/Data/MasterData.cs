@@ -214,7 +214,7 @@ namespace DorreTor.Data
                 if (api != null)
                 {
                     foreach (var item in api.data) TopsData.Add(item);
-                    topsUrl = api.link.next;
+                    topsUrl = api.link != null ? api.link.next : string.Empty;
                 }
                 Busy = false;
             });
@@ -231,7 +231,7 @@ namespace DorreTor.Data
                 if (api != null)
                 {
                     foreach (var item in api.data) FavsData.Add(item);
-                    favsUrl = api.link.next;
+                    favsUrl = api.link != null ? api.link.next : string.Empty;
                 }
                 Busy = false;
             });

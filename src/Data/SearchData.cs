@@ -37,7 +37,7 @@ namespace DorreTor.Data
                 {
                     Title = api.name;
                     foreach (var item in api.data) Data.Add(item);
-                    baseUrl = api.link.next;
+                    baseUrl = api.link != null ? api.link.next : string.Empty;
                     if (Ad == null)
                     {
                         Ad = new List<AdData>();
