@@ -46,6 +46,16 @@ namespace DorreTor.Game
             int row = index / 4;
             int col = index % 4;
             int end = CalculateIndex(e);
+            // A drag from a cell released outside the puzzle ends on its nearest edge cell, so the
+            // line still moves the way it was dragged.
+            if (end < 0 && index >= 0 && moving != 0)
+            {
+                double left = (Root.WindowWidth - Root.PuzzleWidth) / 2.0;
+                double top = (Root.WindowHeight - Root.PuzzleHeight) / 2.0;
+                end = CalculateIndex(new System.Windows.Point(
+                    Math.Min(Math.Max(e.X, left + 1), left + Root.PuzzleWidth - 1),
+                    Math.Min(Math.Max(e.Y, top + 1), top + Root.PuzzleHeight - 1)));
+            }
             int range_start = -1;
             int range_end = -1;
             // end is snapped onto the dragged line: a column drag keeps the start column, and a
