@@ -109,8 +109,9 @@ namespace DorreTor.Game
                 BackBorder.Height = UnitHeight;
                 Canvas.Width = UnitWidth;
                 Canvas.Height = UnitHeight;
-                Canvas.SetValue(Canvas.LeftProperty, row * UnitWidth);
-                Canvas.SetValue(Canvas.TopProperty, column * UnitHeight);
+                // The picture piece follows Number, but the tile stays in the slot it is in now.
+                Canvas.SetValue(Canvas.LeftProperty, (Index % mode) * UnitWidth);
+                Canvas.SetValue(Canvas.TopProperty, (Index / mode) * UnitHeight);
                 // The animation targets are rebuilt from the current Index with the new unit size,
                 // so the next storyboard run puts the tile in its scaled slot.
                 MoveWithAnim(Index);
