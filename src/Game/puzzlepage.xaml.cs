@@ -26,6 +26,7 @@ namespace DorreTor.Game
         private IPuzzle puzzle;
         private Point point = new Point();
         private Storyboard mStory;
+        private DispatcherTimer mTimer;
         private Sound mSound;
         private PuzzleInfo info;
         private int _Step;
@@ -112,7 +113,7 @@ namespace DorreTor.Game
             }
             ImageBackground.Source = (ImageSource)image;
             CanvasRoot.SizeChanged += new SizeChangedEventHandler(CanvasRoot_SizeChanged);
-            DispatcherTimer mTimer = new DispatcherTimer();
+            mTimer = new DispatcherTimer();
             mTimer.Interval = TimeSpan.FromMilliseconds(500);
             // Every 500 ms the text is refreshed and the elapsed time is added.
             mTimer.Tick += (s, e) =>
@@ -127,13 +128,16 @@ namespace DorreTor.Game
 
         void PuzzlePage_Loaded(object sender, RoutedEventArgs e)
         {
-            // These settings are changed while the page is shown and restored on Unloaded.
+            // These settings are changed while the page is shown and restored on Unloaded, where
+            // the clock stops too.
+            mTimer.Start();
             App.Root.IsMove = false;
             App.Root.User.Visibility = Visibility.Collapsed;
         }
 
         void PuzzlePage_Unloaded(object sender, RoutedEventArgs e)
         {
+            mTimer.Stop();
             App.Root.IsMove = true;
             App.Root.User.Visibility = Visibility.Visible;
         }
