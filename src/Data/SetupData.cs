@@ -264,7 +264,8 @@ namespace DorreTor.Data
             };
             bw.RunWorkerCompleted += (s, a) => {
                 Busy = false;
-                System.Windows.MessageBox.Show("复制文件完成。", "爱壁纸HD");
+                // A worker that threw says why the copy stopped.
+                System.Windows.MessageBox.Show(a.Error == null ? "复制文件完成。" : "复制文件失败：" + a.Error.Message, "爱壁纸HD");
             };
             bw.RunWorkerAsync(source);
         }
