@@ -1,5 +1,6 @@
 using System.IO;
 using DorreTor.Module;
+using DorreTor.Module.AutoDesk;
 using Xunit;
 
 namespace DorreTor.Tests
@@ -32,6 +33,12 @@ namespace DorreTor.Tests
                 RegistryHelper.Set("SaveFolder", old);
                 Directory.Delete(folder, true);
             }
+        }
+
+        [Fact]
+        public void WallpaperOptionsHaveTheShellsSizeAndStyle()
+        {
+            Assert.Equal(8, WALLPAPEROPT.SizeOf);
         }
     }
 }

@@ -4,10 +4,13 @@ using System.Runtime.InteropServices;
 namespace DorreTor.Module.AutoDesk
 {
     /// <summary>
-    /// SizeOf is computed once per type, giving the marshaled byte size of the struct.
+    /// The shell's WALLPAPEROPT: dwSize, which must hold SizeOf, and the style. SizeOf is computed
+    /// once per type, giving the marshaled byte size of the struct.
     /// </summary>
     public struct WALLPAPEROPT
     {
+        public int dwSize;
+        public WallPaperStyle dwStyle;
         public static readonly int SizeOf =
             Marshal.SizeOf(typeof(WALLPAPEROPT));
     }
