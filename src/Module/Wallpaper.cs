@@ -166,9 +166,10 @@ namespace DorreTor.Module
             {
                 if (action != null)
                 {
-                    // An empty result string means success; a non-empty one is the error text.
+                    // An empty result string means success; a non-empty one is the error text. A
+                    // worker that threw has no result, and its exception's message is passed.
                     bool r = e.Error == null && string.IsNullOrEmpty((string)e.Result);
-                    action(r, (string)e.Result);
+                    action(r, e.Error != null ? e.Error.Message : (string)e.Result);
                 }
                 IsRandomWallpaperChanging = false;
             });
