@@ -48,9 +48,13 @@ namespace DorreTor.Module
                     {
                         Directory.CreateDirectory(newdir);
                     }
-                    Bitmap bitmb = new Bitmap(file);
-                    file = System.IO.Path.Combine(newdir, "DorreTor.bmp");
-                    bitmb.Save(file, ImageFormat.Bmp);
+                    // file changes only once the BMP is saved, and the source is released.
+                    using (Bitmap bitmb = new Bitmap(file))
+                    {
+                        string bmp = System.IO.Path.Combine(newdir, "DorreTor.bmp");
+                        bitmb.Save(bmp, ImageFormat.Bmp);
+                        file = bmp;
+                    }
                 }
                 catch (Exception ex)
                 {
