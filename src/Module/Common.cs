@@ -530,6 +530,9 @@ namespace DorreTor.Module
                 try
                 {
                     UnicodeEncoding encoding = new UnicodeEncoding();
+                    // The byte-order mark tells the script host that the file is UTF-16.
+                    byte[] bom = encoding.GetPreamble();
+                    stream.Write(bom, 0, bom.Length);
                     byte[] buffer = encoding.GetBytes(vbs);
                     stream.Write(buffer, 0, (int)buffer.Length);
                     stream.Flush();
