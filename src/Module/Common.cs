@@ -51,7 +51,8 @@ namespace DorreTor.Module
                 var q = v * (1 - s * f);
                 var t = v * (1 - s * (1 - f));
 
-                switch ((int)i)
+                // A hue of 360 is sector 6, which is sector 0 again.
+                switch ((int)i % 6)
                 {
                     case 0:
                         r = v;
