@@ -770,7 +770,8 @@ namespace DorreTor.Module
         }
         /// <summary>
         /// A WebP source is decoded and re-encoded as JPEG at quality 92. A JPEG source is copied
-        /// over dst unchanged. Other formats are skipped, and errors are swallowed.
+        /// over dst unchanged. Both return true; other formats are skipped, and errors are
+        /// swallowed, with false.
         /// </summary>
         public static bool ConvertImageToJepg(string src, string dst)
         {
@@ -794,6 +795,7 @@ namespace DorreTor.Module
                     if (info.format == ImageType.Jepg)
                     {
                         File.Copy(src, dst, true);
+                        return true;
                     }
                 }
             }
