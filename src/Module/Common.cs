@@ -682,6 +682,8 @@ namespace DorreTor.Module
             p.Start();
             // Only standard output is read, and ReadToEnd blocks until the command closes it.
             string ret = p.StandardOutput.ReadToEnd();
+            p.WaitForExit();
+            p.Close();
             return ret;
         }
         /// <summary>
