@@ -48,7 +48,9 @@ namespace DorreTor.Module
                 var intPart = Math.Floor(Math.Abs(p));
                 int intValue = (int)(val / intPart);
                 var fPart = (int)(Math.Round((Math.Abs(p) - intPart) * 10));
-                if (fPart > intValue)
+                // The integer part is the least column width and the tenths the most columns: when
+                // more columns fit, the most columns share the width, otherwise those that fit do.
+                if (fPart < intValue || intValue == 0)
                 {
                     return val / fPart - 4;
                 }
