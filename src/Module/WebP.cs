@@ -11,11 +11,11 @@ namespace DorreTor.Module
     public class WebP
     {
         [System.Runtime.InteropServices.DllImport("Kernel32", EntryPoint = "LoadLibrary")]
-        public static extern int LoadLibrary(string funcname);
+        public static extern IntPtr LoadLibrary(string funcname);
         [System.Runtime.InteropServices.DllImport("Kernel32", EntryPoint = "FreeLibrary")]
-        public static extern int FreeLibrary(int handle);
+        public static extern int FreeLibrary(IntPtr handle);
         [System.Runtime.InteropServices.DllImport("Kernel32", EntryPoint = "GetProcAddress")]
-        public static extern int GetProcAddress(int handle, string funcname);
+        public static extern IntPtr GetProcAddress(IntPtr handle, string funcname);
 
         [System.Runtime.InteropServices.UnmanagedFunctionPointer(System.Runtime.InteropServices.CallingConvention.Cdecl)]
         public delegate int GetInfoDelegate(out int oWidth, out int oHeight, IntPtr iWebp, int iSize);
@@ -29,7 +29,7 @@ namespace DorreTor.Module
 
         private static GetInfoDelegate GetInfo;
         private static LoadDelegate Load;
-        private static int hModule = 0;
+        private static IntPtr hModule = IntPtr.Zero;
         /// <summary>
         /// All failures are swallowed, so callers check Succeeded. GetInfo or Load can still be
         /// null even after the module loads. Returns the folder used.
@@ -42,19 +42,19 @@ namespace DorreTor.Module
                 string path = System.IO.Path.Combine(tmp, "WebPLibrary.dll");
                 Common.ExtractTools("WebPLibrary", path);
                 hModule = WebP.LoadLibrary(path);
-                if (hModule > 0)
+                if (hModule != IntPtr.Zero)
                 {
 
-                    int GetInfoPtr = WebP.GetProcAddress(hModule, "GetInfo");
-                    if (GetInfoPtr > 0)
+                    IntPtr GetInfoPtr = WebP.GetProcAddress(hModule, "GetInfo");
+                    if (GetInfoPtr != IntPtr.Zero)
                     {
-                        WebP.GetInfo = (GetInfoDelegate)System.Runtime.InteropServices.Marshal.GetDelegateForFunctionPointer(new IntPtr(GetInfoPtr), typeof(GetInfoDelegate));
+                        WebP.GetInfo = (GetInfoDelegate)System.Runtime.InteropServices.Marshal.GetDelegateForFunctionPointer(GetInfoPtr, typeof(GetInfoDelegate));
                     }
 
-                    int LoadPtr = WebP.GetProcAddress(hModule, "Load");
-                    if (LoadPtr > 0)
+                    IntPtr LoadPtr = WebP.GetProcAddress(hModule, "Load");
+                    if (LoadPtr != IntPtr.Zero)
                     {
-                        WebP.Load = (LoadDelegate)System.Runtime.InteropServices.Marshal.GetDelegateForFunctionPointer(new IntPtr(LoadPtr), typeof(LoadDelegate));
+                        WebP.Load = (LoadDelegate)System.Runtime.InteropServices.Marshal.GetDelegateForFunctionPointer(LoadPtr, typeof(LoadDelegate));
                     }
                 }
 
@@ -69,13 +69,13 @@ namespace DorreTor.Module
         /// </summary>
         public static void FreeWebPLibrary()
         {
-            if (hModule > 0)
+            if (hModule != IntPtr.Zero)
             {
                 WebP.FreeLibrary(hModule);
-                hModule = 0;
+                hModule = IntPtr.Zero;
             }
         }
-        public static bool Succeeded { get { return hModule > 0; } }
+        public static bool Succeeded { get { return hModule != IntPtr.Zero; } }
 
         public static bool IsWebP(string uri)
         {
