@@ -88,7 +88,9 @@ namespace DorreTor.Module
         public static System.Windows.Media.Imaging.BitmapSource Get(Stream stream)
         {
             byte[] buffer = new byte[stream.Length];
-            stream.Read(buffer, 0, buffer.Length);
+            // Read may return less than asked, so it is called until the buffer is full.
+            int read = 0, n;
+            while (read < buffer.Length && (n = stream.Read(buffer, read, buffer.Length - read)) > 0) read += n;
             return Get(buffer);
         }
         public static System.Windows.Media.Imaging.BitmapSource Get(byte[] buf)
