@@ -24,8 +24,8 @@ namespace DorreTor.Module
         Win32Api.HookProc mouseHookProcedure;
 
         /// <summary>
-        /// Walks Progman &gt; SHELLDLL_DefView &gt; SysListView32 and returns IntPtr.Zero if any
-        /// level is missing. Only Progman is searched here, while the hook also accepts WorkerW.
+        /// Walks Progman &gt; SHELLDLL_DefView &gt; SysListView32, or the same under the WorkerW
+        /// window that hosts the view instead, and returns IntPtr.Zero if no level is found.
         /// </summary>
         public static IntPtr GetDesktopHWnd()
         {
@@ -33,6 +33,15 @@ namespace DorreTor.Module
             if (progman != IntPtr.Zero)
             {
                 IntPtr shellDLLHWnd = Win32Api.FindWindowEx(progman, IntPtr.Zero, "SHELLDLL_DefView", null);
+                if (shellDLLHWnd != IntPtr.Zero)
+                {
+                    return Win32Api.FindWindowEx(shellDLLHWnd, IntPtr.Zero, "SysListView32", null);
+                }
+            }
+            IntPtr worker = IntPtr.Zero;
+            while ((worker = Win32Api.FindWindowEx(IntPtr.Zero, worker, "WorkerW", null)) != IntPtr.Zero)
+            {
+                IntPtr shellDLLHWnd = Win32Api.FindWindowEx(worker, IntPtr.Zero, "SHELLDLL_DefView", null);
                 if (shellDLLHWnd != IntPtr.Zero)
                 {
                     return Win32Api.FindWindowEx(shellDLLHWnd, IntPtr.Zero, "SysListView32", null);
@@ -76,8 +85,10 @@ namespace DorreTor.Module
                 // Uninstall the hook    
                 Win32Api.UnhookWindowsHookEx(mouseHook);
                 mouseHook = IntPtr.Zero;
-                // Restores the icons so they are not left hidden after the hook is removed.
+                // Restores the icons so they are not left hidden after the hook is removed, and the
+                // next double click hides them again.
                 ShowDesktop();
+                IsShow = true;
             }
         }
 
