@@ -102,7 +102,8 @@ namespace DorreTor.Module
         public event DependencyPropertyChangedEventHandler BottomBarChanged;
         private static void BottomBarChanging(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ((FrameworkElement)e.NewValue).DataContext = ((FrameworkElement)d).DataContext;
+            if (e.NewValue != null)
+                ((FrameworkElement)e.NewValue).DataContext = ((FrameworkElement)d).DataContext;
             if (((CustomPage)d).BottomBarChanged != null)
                 ((CustomPage)d).BottomBarChanged(d, e);
         }
