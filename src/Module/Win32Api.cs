@@ -87,6 +87,11 @@ namespace DorreTor.Module
 
         }
         static IntPtr Wow64Ptr = new IntPtr();
+        // The disable call fills the old value through its pointer argument; the revert takes it.
+        [DllImport("Kernel32.dll", EntryPoint = "Wow64DisableWow64FsRedirection")]
+        private static extern bool DisableWow64FsRedirection(out IntPtr oldValue);
+        [DllImport("Kernel32.dll", EntryPoint = "Wow64RevertWow64FsRedirection")]
+        private static extern bool RevertWow64FsRedirection(IntPtr oldValue);
         /// <summary>
         /// Call in pairs with Wow64RevertWow64FsRedirection around System32 access, so a 32-bit
         /// process on 64-bit Windows reaches System32 rather than SysWOW64. Any exception is
@@ -96,8 +101,7 @@ namespace DorreTor.Module
         {
             try
             {
-                DllCaller caller = new DllCaller("Kernel32.dll", "Wow64DisableWow64FsRedirection", typeof(bool), Wow64Ptr.GetType());
-                caller.Call(Wow64Ptr);
+                DisableWow64FsRedirection(out Wow64Ptr);
             }
             catch(Exception ex) { }
         }
@@ -105,8 +109,7 @@ namespace DorreTor.Module
         {
             try
             {
-                DllCaller caller = new DllCaller("Kernel32.dll", "Wow64RevertWow64FsRedirection", typeof(bool), Wow64Ptr.GetType());
-                caller.Call(Wow64Ptr);
+                RevertWow64FsRedirection(Wow64Ptr);
             }
             catch (Exception ex) { }
         }
