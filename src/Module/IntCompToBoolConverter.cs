@@ -24,12 +24,12 @@ namespace DorreTor.Module
         }
 
         /// <summary>
-        /// Returns the parameter's number whatever the value is; the parameter must parse as an
-        /// int.
+        /// A checked button gives the parameter's number, which must parse as an int; an unchecked
+        /// one leaves the value to the button that was chosen.
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            return int.Parse((string)parameter);
+            return true.Equals(value) ? int.Parse((string)parameter) : Binding.DoNothing;
         }
 
         #endregion
