@@ -57,6 +57,7 @@ namespace DorreTor.Module
             IntPtr fPtr = GetProcAddress(libPtr, functionName);
             if (fPtr == IntPtr.Zero)
             {
+                FreeLibrary(libPtr);
                 throw new EntryPointNotFoundException(functionName);
             }
 
