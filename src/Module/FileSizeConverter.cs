@@ -26,7 +26,7 @@ namespace DorreTor.Module
                     return (int) (size/1024f + 0.4) + "MB";
                 size /= 1024;
                 if (size < 1024*1024)
-                    return (int) (size/1024 + 0.4) + "GB";
+                    return (int) (size/1024f + 0.4) + "GB";
             }
             return null;
         }
