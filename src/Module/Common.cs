@@ -775,7 +775,7 @@ namespace DorreTor.Module
         /// over dst unchanged. Both return true; other formats are skipped, and errors are
         /// swallowed, with false.
         /// </summary>
-        public static bool ConvertImageToJepg(string src, string dst)
+        public static bool ConvertImageToJpeg(string src, string dst)
         {
             try
             {
@@ -794,7 +794,7 @@ namespace DorreTor.Module
                         }
                         return true;
                     }
-                    if (info.format == ImageType.Jepg)
+                    if (info.format == ImageType.Jpeg)
                     {
                         File.Copy(src, dst, true);
                         return true;

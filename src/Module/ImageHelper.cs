@@ -43,7 +43,7 @@ namespace DorreTor.Module
             ImageInfo info = new ImageInfo();
             if (count >= 3 && head[0] == 0xFF && head[1] == 0xD8 && head[2] == 0xFF)
             {
-                info.format = ImageType.Jepg;
+                info.format = ImageType.Jpeg;
             }
             else if (count >= 8 && head[0] == 0x89 && head[1] == 0x50 && head[2] == 0x4E && head[3] == 0x47
                 && head[4] == 0x0D && head[5] == 0x0A && head[6] == 0x1A && head[7] == 0x0A)

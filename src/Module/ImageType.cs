@@ -6,7 +6,7 @@ namespace DorreTor.Module
 	public enum ImageType
 	{
 		Unknown,
-		Jepg,
+		Jpeg,
 		Png,
 		Webp
 	}
