@@ -602,7 +602,7 @@ namespace DorreTor.Module
         /// Halves the divisor for an 8:5 ratio so it reads as 16:10. Example: (1280, 800) turns 160
         /// into 80, giving 16 and 10.
         /// </summary>
-        public static int Divisor2(int m, int n)
+        public static int AspectRatioDivisor(int m, int n)
         {
             var ret = Divisor(m, n);
             if (m / ret == 8 && n / ret == 5)
