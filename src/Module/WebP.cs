@@ -109,8 +109,8 @@ namespace DorreTor.Module
                 return null;
             if (!@"WEBP".Equals(System.Text.Encoding.UTF8.GetString(buf, 8, 4)))
                 return null;
-            uint num2 = BitConverter.ToUInt32(buf, 4);
-            if ((num2 + 8) != buf.Length)
+            uint riffSize = BitConverter.ToUInt32(buf, 4);
+            if ((riffSize + 8) != buf.Length)
                 return null;
 
             try
