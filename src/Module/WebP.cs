@@ -130,12 +130,12 @@ namespace DorreTor.Module
                     if (width <= 0 || height <= 0 || (long)width * height * 4 > int.MaxValue)
                         return null;
                     data = new byte[width * height * 4];
-                    System.Runtime.InteropServices.GCHandle handle2 = System.Runtime.InteropServices.GCHandle.Alloc(data, System.Runtime.InteropServices.GCHandleType.Pinned);
+                    System.Runtime.InteropServices.GCHandle dataHandle = System.Runtime.InteropServices.GCHandle.Alloc(data, System.Runtime.InteropServices.GCHandleType.Pinned);
                     try
                     {
                         // Decode errors are swallowed; the bitmap is then built from whatever data
                         // holds, zero-filled unless written.
-                        WebP.Load(handle2.AddrOfPinnedObject(), hObject.AddrOfPinnedObject(), buf.Length);
+                        WebP.Load(dataHandle.AddrOfPinnedObject(), hObject.AddrOfPinnedObject(), buf.Length);
                     }
                     catch (System.AccessViolationException ae)
                     {
@@ -145,7 +145,7 @@ namespace DorreTor.Module
                     }
                     finally
                     {
-                        handle2.Free();
+                        dataHandle.Free();
                     }
                 }
                 finally
