@@ -11,7 +11,7 @@ namespace DorreTor.Module
     public class WebP
     {
         [System.Runtime.InteropServices.DllImport("Kernel32", EntryPoint = "LoadLibrary")]
-        public static extern IntPtr LoadLibrary(string funcname);
+        public static extern IntPtr LoadLibrary(string fileName);
         [System.Runtime.InteropServices.DllImport("Kernel32", EntryPoint = "FreeLibrary")]
         public static extern int FreeLibrary(IntPtr handle);
         [System.Runtime.InteropServices.DllImport("Kernel32", EntryPoint = "GetProcAddress")]
