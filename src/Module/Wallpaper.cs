@@ -79,15 +79,15 @@ namespace DorreTor.Module
             // arrive on BackgroundWorker threads. Invoke blocks until the wallpaper is applied.
             App.Current.Dispatcher.Invoke(new Action<string>((f) =>
             {
-                bool isWindows7 = false;
+                bool isSet = false;
                 if (IsWindows7)
                 {
-                    isWindows7 = switch_to_next_waller(f);
+                    isSet = switch_to_next_waller(f);
                 }
 
                 // SystemParametersInfo is used before Windows 7, or when the IActiveDesktop call
                 // reported failure.
-                if (!isWindows7)
+                if (!isSet)
                 {
                     Win32Api.SystemParametersInfo(Win32Api.SPI_SETDESKWALLPAPER, 0, f, Win32Api.SPIF_UPDATEINIFILE | Win32Api.SPIF_SENDCHANGE);
                 }
