@@ -11,9 +11,9 @@ namespace DorreTor.Module
     {
         IntPtr mouseHook;
         /// <summary>
-        /// lastIsRight marks that a first press has been seen, and lastTime holds its tick count.
+        /// hasFirstPress marks that a first press has been seen, and lastTime holds its tick count.
         /// </summary>
-        bool lastIsRight;
+        bool hasFirstPress;
         long lastTime;
 
         private NotifyIcon mNotify;
@@ -104,7 +104,7 @@ namespace DorreTor.Module
             {
                 // On a second press within the window this counts as a double click and the state
                 // is reset. A late second press becomes the new first press instead.
-                if (lastIsRight)
+                if (hasFirstPress)
                 {
                     long time = DateTime.Now.Ticks;
                     // Ticks are 100 ns, so 3,500,000 ticks = 350 ms.
@@ -153,7 +153,7 @@ namespace DorreTor.Module
                             }
                         }
                         // Reset so that a third press starts a new pair.
-                        lastIsRight = false;
+                        hasFirstPress = false;
                     }
                     else
                     {
@@ -163,7 +163,7 @@ namespace DorreTor.Module
                 else
                 {
                     lastTime = DateTime.Now.Ticks;
-                    lastIsRight = true;
+                    hasFirstPress = true;
                 }
             }
             // Always passed on, so the click still reaches other hooks and the desktop.
