@@ -110,14 +110,14 @@ namespace DorreTor.Module
                     // Ticks are 100 ns, so 3,500,000 ticks = 350 ms.
                     if (time - lastTime < 3500000)
                     {
-                        IntPtr h1 = Win32Api.GetForegroundWindow();
+                        IntPtr foreground = Win32Api.GetForegroundWindow();
                         IntPtr progman = Win32Api.FindWindow("Progman", null);
                         IntPtr worker = Win32Api.FindWindow("WorkerW", null);
                         // Only acts when the desktop host window is in the foreground, meaning the
                         // press landed on the desktop.
-                        if (h1 == progman || h1 == worker)
+                        if (foreground == progman || foreground == worker)
                         {
-                            IntPtr shellDLLHWnd = Win32Api.FindWindowEx(h1, IntPtr.Zero, "SHELLDLL_DefView", null);
+                            IntPtr shellDLLHWnd = Win32Api.FindWindowEx(foreground, IntPtr.Zero, "SHELLDLL_DefView", null);
                             if(shellDLLHWnd!=IntPtr.Zero)
                             {
                                 IntPtr SysListView32 = Win32Api.FindWindowEx(shellDLLHWnd, IntPtr.Zero, "SysListView32", null);
