@@ -13,7 +13,7 @@ namespace DorreTor.Module {
 			public object[] state;
 			public string exception;
 		}
-		public delegate void ComplateDelefate2<T>(T t, System.Object[] args);
+		public delegate void ParseJsonDelegate<T>(T t, System.Object[] args);
 		public delegate void ComplateDelegate(
 			HttpWebRequest request,
 			HttpWebResponse response,
@@ -55,7 +55,7 @@ namespace DorreTor.Module {
 		/// <typeparam name="T"></typeparam>
 		/// <param name="url"></param>
 		/// <param name="dele"></param>
-		public static void ParseJson<T>(string url, ComplateDelefate2<T> dele, params object[] args) {
+		public static void ParseJson<T>(string url, ParseJsonDelegate<T> dele, params object[] args) {
 			ThreadPool.QueueUserWorkItem(obj => {
 				try {
 					WebClient wc = new WebClient();
