@@ -381,7 +381,7 @@ namespace DorreTor.Module
             {
                 url += "?";
             }
-            var mi = "";
+            var manufacturer = "";
             var brand = "";
             var model = "";
 
@@ -393,7 +393,7 @@ namespace DorreTor.Module
                 // empty.
                 foreach (var oj in allProCil)
                 {
-                    mi = oj["Manufacturer"].ToString();
+                    manufacturer = oj["Manufacturer"].ToString();
                 }
             }
             catch
@@ -407,7 +407,7 @@ namespace DorreTor.Module
             url += "&channel=" + GetChannel();
             url += "&brand=" + Uri.EscapeDataString(brand);
             url += "&model=" + Uri.EscapeDataString(model);
-            url += "&manufacturer=" + Uri.EscapeDataString(mi);
+            url += "&manufacturer=" + Uri.EscapeDataString(manufacturer);
             url += "&os=windows";
             url += "&os_version=" + Environment.OSVersion.Version;
             url += "&os_apilevel=" + "0";
