@@ -214,12 +214,12 @@ namespace DorreTor.Module
             }
             var k = (byte)(isdrak ? 0xff : 0x00);
             var r = (byte)(isdrak ? 0x00 : 0xff);
-            var c1 = Color.FromRgb(r, r, r);
-            var c2 = Color.FromRgb(k, k, k);
-            App.CurrentApp.Resources["themeBackgroundColor"] = c1;
-            App.CurrentApp.Resources["themeForegroundColor"] = c2;
-            App.CurrentApp.Resources["themeBackground"] = new SolidColorBrush(c1);
-            App.CurrentApp.Resources["themeForeground"] = new SolidColorBrush(c2);
+            var backgroundColor = Color.FromRgb(r, r, r);
+            var foregroundColor = Color.FromRgb(k, k, k);
+            App.CurrentApp.Resources["themeBackgroundColor"] = backgroundColor;
+            App.CurrentApp.Resources["themeForegroundColor"] = foregroundColor;
+            App.CurrentApp.Resources["themeBackground"] = new SolidColorBrush(backgroundColor);
+            App.CurrentApp.Resources["themeForeground"] = new SolidColorBrush(foregroundColor);
             // Stored as a Color, not a brush, at alpha 0x80 (about half opacity).
             App.CurrentApp.Resources["themeForegroundHalf"] = Color.FromArgb(0x80, k, k, k);
         }
