@@ -535,7 +535,7 @@ namespace DorreTor.Module
                     byte[] bom = encoding.GetPreamble();
                     stream.Write(bom, 0, bom.Length);
                     byte[] buffer = encoding.GetBytes(vbs);
-                    stream.Write(buffer, 0, (int)buffer.Length);
+                    stream.Write(buffer, 0, buffer.Length);
                     stream.Flush();
                     stream.Close();
                 }
