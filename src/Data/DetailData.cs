@@ -93,7 +93,7 @@ namespace DorreTor.Data
 
         private Image _image;
         private Size disp;
-        private IndexChangedDelegate hr;
+        private IndexChangedDelegate indexChanged;
         private RequestCachePolicy Cache;
         private bool isDownload;
         private DorreTor.Module.Wallpaper wallpaper;
@@ -246,7 +246,7 @@ namespace DorreTor.Data
         }
 
         /// <summary>
-        /// Lock-free subscribe: if another thread changed hr between the read and the swap,
+        /// Lock-free subscribe: if another thread changed indexChanged between the read and the swap,
         /// CompareExchange fails and the combine is retried on the new value.
         /// </summary>
         public event IndexChangedDelegate IndexChanged
@@ -257,10 +257,10 @@ namespace DorreTor.Data
                 IndexChangedDelegate assumed;
                 do
                 {
-                    assumed = hr;
+                    assumed = indexChanged;
                     handler = (IndexChangedDelegate)Delegate.Combine(assumed, value);
                 }
-                while (Interlocked.CompareExchange<IndexChangedDelegate>(ref hr, handler, assumed) != assumed);
+                while (Interlocked.CompareExchange<IndexChangedDelegate>(ref indexChanged, handler, assumed) != assumed);
             }
             remove
             {
@@ -268,10 +268,10 @@ namespace DorreTor.Data
                 IndexChangedDelegate assumed;
                 do
                 {
-                    assumed = hr;
+                    assumed = indexChanged;
                     handler = (IndexChangedDelegate)Delegate.Remove(assumed, value);
                 }
-                while (Interlocked.CompareExchange<IndexChangedDelegate>(ref hr, handler, assumed) != assumed);
+                while (Interlocked.CompareExchange<IndexChangedDelegate>(ref indexChanged, handler, assumed) != assumed);
             }
         }
 
@@ -293,9 +293,9 @@ namespace DorreTor.Data
                 return;
             }
 
-            if (hr != null)
+            if (indexChanged != null)
             {
-                hr(current);
+                indexChanged(current);
             }
 
             this.NotifyPropertyChanged(p => p.HasPrev);
