@@ -516,9 +516,9 @@ namespace DorreTor.Data
                 {
                     case DownloadOption.DownloadAndSetWallpaper:
                         Wallpaper.SetWallpaper(filename);
-                        if (this.hs != null)
+                        if (this.complateDetailEvent != null)
                         {
-                            hs(ComplateState.SetWallpaper);
+                            complateDetailEvent(ComplateState.SetWallpaper);
                         }
                         History.Add(Items[index]);
                         break;
@@ -533,17 +533,17 @@ namespace DorreTor.Data
                             if (this.Progress == 100)
                             {
                                 this.IsLoading = false;
-                                if (this.hs != null)
+                                if (this.complateDetailEvent != null)
                                 {
-                                    hs(ComplateState.SetLock);
+                                    complateDetailEvent(ComplateState.SetLock);
                                 }
                             }
                         });
                         break;
                     case DownloadOption.Download:
-                        if (this.hs != null)
+                        if (this.complateDetailEvent != null)
                         {
-                            hs(ComplateState.Download);
+                            complateDetailEvent(ComplateState.Download);
                         }
                         break;
                 }
@@ -633,7 +633,7 @@ namespace DorreTor.Data
             }
         }
 
-        private ComplateDetailDelegate hs;
+        private ComplateDetailDelegate complateDetailEvent;
         public event ComplateDetailDelegate ComplateDetailEvent
         {
             add
@@ -642,10 +642,10 @@ namespace DorreTor.Data
                 ComplateDetailDelegate assumed;
                 do
                 {
-                    assumed = hs;
+                    assumed = complateDetailEvent;
                     handler = (ComplateDetailDelegate)Delegate.Combine(assumed, value);
                 }
-                while (Interlocked.CompareExchange<ComplateDetailDelegate>(ref hs, handler, assumed) != assumed);
+                while (Interlocked.CompareExchange<ComplateDetailDelegate>(ref complateDetailEvent, handler, assumed) != assumed);
             }
             remove
             {
@@ -653,10 +653,10 @@ namespace DorreTor.Data
                 ComplateDetailDelegate assumed;
                 do
                 {
-                    assumed = hs;
+                    assumed = complateDetailEvent;
                     handler = (ComplateDetailDelegate)Delegate.Remove(assumed, value);
                 }
-                while (Interlocked.CompareExchange<ComplateDetailDelegate>(ref hs, handler, assumed) != assumed);
+                while (Interlocked.CompareExchange<ComplateDetailDelegate>(ref complateDetailEvent, handler, assumed) != assumed);
             }
         }
 
