@@ -36,7 +36,7 @@ namespace DorreTor.Data
         /// recommend comes from the response. category is true only when tags were loaded.
         /// </summary>
         public delegate void TagsTabDelegate(bool recommend,bool category);
-        private TagsTabDelegate hz;
+        private TagsTabDelegate tagsTabEvent;
         public event TagsTabDelegate TagsTabEvent
         {
             add
@@ -45,10 +45,10 @@ namespace DorreTor.Data
                 TagsTabDelegate assumed;
                 do
                 {
-                    assumed = hz;
+                    assumed = tagsTabEvent;
                     handler = (TagsTabDelegate)Delegate.Combine(assumed, value);
                 }
-                while (Interlocked.CompareExchange<TagsTabDelegate>(ref hz, handler, assumed) != assumed);
+                while (Interlocked.CompareExchange<TagsTabDelegate>(ref tagsTabEvent, handler, assumed) != assumed);
             }
             remove
             {
@@ -56,10 +56,10 @@ namespace DorreTor.Data
                 TagsTabDelegate assumed;
                 do
                 {
-                    assumed = hz;
+                    assumed = tagsTabEvent;
                     handler = (TagsTabDelegate)Delegate.Remove(assumed, value);
                 }
-                while (Interlocked.CompareExchange<TagsTabDelegate>(ref hz, handler, assumed) != assumed);
+                while (Interlocked.CompareExchange<TagsTabDelegate>(ref tagsTabEvent, handler, assumed) != assumed);
             }
         }
 
@@ -191,17 +191,17 @@ namespace DorreTor.Data
                                     {
                                         TagList.Add(t);
                                     }
-                                    if (this.hz != null)
+                                    if (this.tagsTabEvent != null)
                                     {
-                                        hz(list.recommend, true);
+                                        tagsTabEvent(list.recommend, true);
                                     }
                                 }
                             }
                             else
                             {
-                                if (this.hz != null)
+                                if (this.tagsTabEvent != null)
                                 {
-                                    hz(list.recommend, false);
+                                    tagsTabEvent(list.recommend, false);
                                 }
                             }
 
