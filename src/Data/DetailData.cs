@@ -184,25 +184,25 @@ namespace DorreTor.Data
         /// image is pending, only the current item's small or big URL is accepted. Once big arrives
         /// IsLoadBig is cleared, so a late small result cannot replace it.
         /// </summary>
-        void ImageQueue_OnComplate(System.Windows.Controls.Image i, string u, BitmapSource b)
+        void ImageQueue_OnComplate(System.Windows.Controls.Image img, string url, BitmapSource bitmap)
         {
             if (Items[current].image.big != null)
             {
                 if (IsLoadBig)
                 {//处理已开始的大图请求
-                    if (u.Equals(Items[current].image.big) || u.Equals(Items[current].image.small))
+                    if (url.Equals(Items[current].image.big) || url.Equals(Items[current].image.small))
                     {
-                        if (u.Equals(Items[current].image.big))
+                        if (url.Equals(Items[current].image.big))
                         {
                             IsLoadBig = false;
                         }
-                        i.Source = b;
+                        img.Source = bitmap;
                     }
                 }
             }
             else
             {//图片设置为大图
-                i.Source = b;
+                img.Source = bitmap;
             }
         }
 
