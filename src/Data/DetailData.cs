@@ -138,8 +138,7 @@ namespace DorreTor.Data
             {
                 Busy = true;
 
-                string url = NextUrl;
-                Http.Get(url, (json) =>
+                Http.Get(NextUrl, (json) =>
                     {
                         ApiList list = JsonParser.Parse<ApiList>(json);
                         if (list != null)
