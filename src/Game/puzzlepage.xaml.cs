@@ -21,7 +21,7 @@ namespace DorreTor.Game
         /// <summary>
         /// The clock only runs while this is true. A win clears it and Reset sets it again.
         /// </summary>
-        private bool flag = true;
+        private bool clockRunning = true;
         private IList<PuzzleItem> _Puzzles;
         private IPuzzle puzzle;
         private Point point = new Point();
@@ -242,7 +242,7 @@ namespace DorreTor.Game
                 Puzzles[i].IsSelected = puzzle.BlockMode ? i == 0 : false;
                 Puzzles[i].MoveWithAnim(s[i]);
             }
-            flag = true;
+            clockRunning = true;
             // Timing restarts from now, so time before the reset is not counted.
             CurrentTime = DateTime.Now.Ticks;
             Second = 0;
@@ -344,7 +344,7 @@ namespace DorreTor.Game
         private int Progress;
         /// <summary>
         /// The text shows the total before this call's time is added. CurrentTime is always
-        /// refreshed, so time while flag is false is never counted later.
+        /// refreshed, so time while clockRunning is false is never counted later.
         /// </summary>
         private void Update()
         {
@@ -353,7 +353,7 @@ namespace DorreTor.Game
             TimeSpan ts = TimeSpan.FromTicks(Second);
             var temp=FormatTime(ts);
             TextProgress.Text = String.Format("进度： {0}/{1}\n步数： {2}步\n时间： {3}", Progress, 16, _Step,temp);
-            if (flag)
+            if (clockRunning)
                 Second += (DateTime.Now.Ticks - CurrentTime);
             CurrentTime = DateTime.Now.Ticks;
         }
@@ -380,7 +380,7 @@ namespace DorreTor.Game
             if (isSucceeded)
             {
                 // The clock stops here, and this Update refreshes the text without adding time.
-                flag = false;
+                clockRunning = false;
                 this.Update();
                 mSound.PlayWinner();
                 this.Busy = true;
