@@ -245,7 +245,7 @@ namespace DorreTor.Game
             clockRunning = true;
             // Timing restarts from now, so time before the reset is not counted.
             CurrentTime = DateTime.Now.Ticks;
-            Second = 0;
+            ElapsedTicks = 0;
             Progress = 0;
             _Step = 0;
             StartAnmi();
@@ -339,7 +339,7 @@ namespace DorreTor.Game
         {
             _Step++;
         }
-        private long Second;
+        private long ElapsedTicks;
         private long CurrentTime;
         private int Progress;
         /// <summary>
@@ -348,13 +348,13 @@ namespace DorreTor.Game
         /// </summary>
         private void Update()
         {
-            // Second holds ticks, not seconds. For example, a 500 ms timer tick adds about
+            // ElapsedTicks holds ticks, not seconds. For example, a 500 ms timer tick adds about
             // 5,000,000.
-            TimeSpan ts = TimeSpan.FromTicks(Second);
+            TimeSpan ts = TimeSpan.FromTicks(ElapsedTicks);
             var temp=FormatTime(ts);
             TextProgress.Text = String.Format("进度： {0}/{1}\n步数： {2}步\n时间： {3}", Progress, 16, _Step,temp);
             if (clockRunning)
-                Second += (DateTime.Now.Ticks - CurrentTime);
+                ElapsedTicks += (DateTime.Now.Ticks - CurrentTime);
             CurrentTime = DateTime.Now.Ticks;
         }
 
@@ -397,7 +397,7 @@ namespace DorreTor.Game
 
                             if (game.state == 0)
                             {
-                                message += string.Format("已有{0}人次玩过\n步数： {1}步(排名： {2})\n时间： {3}(排名： {4})", game.headcount, _Step, game.step_ranking, FormatTime(TimeSpan.FromTicks(Second)), game.time_ranking);
+                                message += string.Format("已有{0}人次玩过\n步数： {1}步(排名： {2})\n时间： {3}(排名： {4})", game.headcount, _Step, game.step_ranking, FormatTime(TimeSpan.FromTicks(ElapsedTicks)), game.time_ranking);
                             }
                             else {
                                 message += game.info;
@@ -431,7 +431,7 @@ namespace DorreTor.Game
                 param += "&play_type=" + (int)info.type;
                 param += "&step_score=" + _Step;
                 // The time is sent in whole seconds, truncated. For example, 95.8 s is sent as 95.
-                param += "&time_score=" + (int)(TimeSpan.FromTicks(Second).TotalSeconds);
+                param += "&time_score=" + (int)(TimeSpan.FromTicks(ElapsedTicks).TotalSeconds);
                 Http.Post(SetUrl, param, (html) =>
                 {
                     action.Invoke(DorreTor.Module.JsonParser.Parse<ApiGame>(html));
