@@ -160,7 +160,7 @@ namespace DorreTor.Game
         /// <param name="min">随机最小数</param>  
         /// <param name="max">随机最大数</param>  
         /// <returns></returns>  
-        public int[] erraLen(int min, int max)
+        public int[] RandomOrder(int min, int max)
         {
             int[] arr1 = new int[max];
             int[] arr2 = new int[max - min];
@@ -215,7 +215,7 @@ namespace DorreTor.Game
         /// </summary>
         private void Reset()
         {
-            int[] s = erraLen(puzzle.BlockMode ? 1 : 0, 16);
+            int[] s = RandomOrder(puzzle.BlockMode ? 1 : 0, 16);
             if (puzzle.BlockMode)
             {
                 // The blank starts and ends in slot 0, so sliding solves only an even deal. An
