@@ -104,14 +104,14 @@ namespace DorreTor.Game
                 }
                 else
                 {
-                    p.Image.Source = (ImageSource)image;
+                    p.Image.Source = image;
                 }
 
                 // Before layout the width and height are 0, so this Reset does nothing. The real
                 // size arrives through SizeChanged.
                 Puzzles[i].Reset(PuzzleWidth, PuzzleHeight);
             }
-            ImageBackground.Source = (ImageSource)image;
+            ImageBackground.Source = image;
             CanvasRoot.SizeChanged += new SizeChangedEventHandler(CanvasRoot_SizeChanged);
             mTimer = new DispatcherTimer();
             mTimer.Interval = TimeSpan.FromMilliseconds(500);
