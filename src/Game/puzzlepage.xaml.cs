@@ -351,8 +351,7 @@ namespace DorreTor.Game
             // ElapsedTicks holds ticks, not seconds. For example, a 500 ms timer tick adds about
             // 5,000,000.
             TimeSpan ts = TimeSpan.FromTicks(ElapsedTicks);
-            var temp=FormatTime(ts);
-            TextProgress.Text = String.Format("进度： {0}/{1}\n步数： {2}步\n时间： {3}", Progress, 16, _Step,temp);
+            TextProgress.Text = String.Format("进度： {0}/{1}\n步数： {2}步\n时间： {3}", Progress, 16, _Step,FormatTime(ts));
             if (clockRunning)
                 ElapsedTicks += (DateTime.Now.Ticks - CurrentTime);
             CurrentTime = DateTime.Now.Ticks;
