@@ -18,10 +18,10 @@ namespace DorreTor.Game
             {
                 p.Border.Opacity = 0;
             }
-            old = this.Root.Puzzles[0];
+            blank = this.Root.Puzzles[0];
         }
 
-        PuzzleItem old;
+        PuzzleItem blank;
         public override void ManipulationCompleted(Point e)
         {
             int end = CalculateIndex(e);
@@ -29,7 +29,7 @@ namespace DorreTor.Game
             var target = Get(CalculateIndex(e));
             if (target != null)
             {
-                int start = old.Index;
+                int start = blank.Index;
                 if (start != end)
                 {
                     // off is the sign of the move, +1 or -1, and becomes ±4 for a column. Targets
@@ -53,7 +53,7 @@ namespace DorreTor.Game
                                 }
                             }
                         }
-                        old.MoveWithAnim(end);
+                        blank.MoveWithAnim(end);
                         Root.PlaySound(Sound.SoundType.Move);
                         Root.StartAnmi();
                         Root.Step();
