@@ -35,11 +35,11 @@ namespace DorreTor.Game
                     // off is the sign of the move, +1 or -1, and becomes ±4 for a column. Targets
                     // outside the traveller's row or column are ignored.
                     int off = Math.Abs(end - start) / (end - start);
-                    if (end / 4 == start / 4 || end % 4 == start % 4)
+                    if (end / Mode == start / Mode || end % Mode == start % Mode)
                     {
-                        if(end % 4 == start % 4)
+                        if(end % Mode == start % Mode)
                         {
-                            off *= 4;
+                            off *= Mode;
                         }
                         // Each piece from just past start up to end shifts one cell back toward
                         // start, then the traveller takes end. E.g. start 1 and end 3: pieces at 2

@@ -27,11 +27,11 @@ namespace DorreTor.Game
             this.PuzzleMode = PuzzleType.Cube;
             // The drag threshold is a tenth of a cell's smaller side: a 400×400 puzzle gives cells
             // of 100 and a unit of 10. It is recomputed at each start.
-            unit = Math.Min(Root.PuzzleWidth / 4, Root.PuzzleHeight / 4) / 10.0;
+            unit = Math.Min(Root.PuzzleWidth / Mode, Root.PuzzleHeight / Mode) / 10.0;
         }
         public override void ManipulationStarted(System.Windows.Point e)
         {
-            unit = Math.Min(Root.PuzzleWidth / 4, Root.PuzzleHeight / 4) / 10.0;
+            unit = Math.Min(Root.PuzzleWidth / Mode, Root.PuzzleHeight / Mode) / 10.0;
             source.X = 0;
             source.Y = 0;
             point.X = e.X;
@@ -43,8 +43,8 @@ namespace DorreTor.Game
 
         public override void ManipulationCompleted(System.Windows.Point e)
         {
-            int row = index / 4;
-            int col = index % 4;
+            int row = index / Mode;
+            int col = index % Mode;
             int end = CalculateIndex(e);
             // A drag from a cell released outside the puzzle ends on its nearest edge cell, so the
             // line still moves the way it was dragged.
@@ -64,13 +64,13 @@ namespace DorreTor.Game
             {
                 range_start = col;
                 range_end = col + 12;
-                end = (end / 4) * 4 + col;
+                end = (end / Mode) * Mode + col;
             }
             if (moving > 0)
             {
-                range_start = row * 4;
-                range_end = (row + 1) * 4 - 1;
-                end = end % 4 + row * 4;
+                range_start = row * Mode;
+                range_end = (row + 1) * Mode - 1;
+                end = end % Mode + row * Mode;
             }
 
             foreach (var o in MoveQueue)
@@ -83,12 +83,12 @@ namespace DorreTor.Game
                     int newIndex = o.Index + offset;
                     if (newIndex > range_end)
                     {
-                        newIndex -= 4;
+                        newIndex -= Mode;
                         o.CanvasZIndex(-1);
                     }
                     else if (newIndex < range_start)
                     {
-                        newIndex += 4;
+                        newIndex += Mode;
                         o.CanvasZIndex(-1);
                     }
                     o.MoveWithAnim(newIndex);
@@ -97,7 +97,7 @@ namespace DorreTor.Game
                 {
                     // A column shifts by one cell (±4), wrapping by 16. In column 2 (2..14), piece
                     // 14 moves to 18 and wraps to 2.
-                    int offset = end - index; if (offset > 4) offset = 4; if (offset < -4) offset = -4;
+                    int offset = end - index; if (offset > Mode) offset = Mode; if (offset < -Mode) offset = -Mode;
                     int newIndex = o.Index + offset;
                     if (newIndex > range_end)
                     {
@@ -148,16 +148,16 @@ namespace DorreTor.Game
                     if (Math.Abs(source.X) < Math.Abs(source.Y))
                     {//col move
                         moving = -1;
-                        range_start = index % 4;
-                        range_end = index % 4 + 12;
-                        range_step = 4;
+                        range_start = index % Mode;
+                        range_end = index % Mode + 12;
+                        range_step = Mode;
                     }
                     else
                     {//row move
                         moving = 1;
 
-                        range_start = (index / 4) * 4;
-                        range_end = (index / 4 + 1) * 4 - 1;
+                        range_start = (index / Mode) * Mode;
+                        range_end = (index / Mode + 1) * Mode - 1;
                         range_step = 1;
                     }
                     for (int i = range_start; i <= range_end; i += range_step)
