@@ -18,10 +18,10 @@ namespace DorreTor.Game
         {
             Root.PlaySound(Sound.SoundType.Press);
             // The press sound plays even when the tap hits no tile.
-            PuzzleItem m = Get(CalculateIndex(e));
-            if (m != null)
+            PuzzleItem tapped = Get(CalculateIndex(e));
+            if (tapped != null)
             {
-                PuzzleItem t = null;
+                PuzzleItem selected = null;
                 foreach (PuzzleItem n in Root.Puzzles)
                 {
                     // Every tile is lowered while the selected one is searched for, so only the
@@ -29,31 +29,31 @@ namespace DorreTor.Game
                     n.CanvasZIndex(0);
                     if (n.IsSelected)
                     {
-                        t = n;
+                        selected = n;
                     }
                 }
-                if (m == t)
+                if (tapped == selected)
                 {
-                    m.IsSelected = false;
+                    tapped.IsSelected = false;
                 }
                 else
                 {
-                    if (t != null)
+                    if (selected != null)
                     {
-                        t.CanvasZIndex(1);
-                        m.CanvasZIndex(1);
-                        // t's slot is saved first because MoveWithAnim overwrites Index.
-                        int tempIndex = t.Index;
-                        t.MoveWithAnim(m.Index);
-                        m.MoveWithAnim(tempIndex);
-                        t.IsSelected = false;
+                        selected.CanvasZIndex(1);
+                        tapped.CanvasZIndex(1);
+                        // The selected tile's slot is saved first because MoveWithAnim overwrites Index.
+                        int tempIndex = selected.Index;
+                        selected.MoveWithAnim(tapped.Index);
+                        tapped.MoveWithAnim(tempIndex);
+                        selected.IsSelected = false;
                         Root.StartAnmi();
                         // Only a swap counts as a step. Selecting and deselecting do not.
                         Root.Step();
                     }
                     else
                     {
-                        m.IsSelected = true;
+                        tapped.IsSelected = true;
                     }
                 }
             }
