@@ -17,7 +17,7 @@ namespace DorreTor.Game
         int moving = 0;
         double unit = 100.0;
         System.Windows.Point point = new System.Windows.Point(0, 0);
-        System.Windows.Point source = new System.Windows.Point(0, 0);
+        System.Windows.Point totalDrag = new System.Windows.Point(0, 0);
         int index = -1;
         List<PuzzleItem> MoveQueue = new List<PuzzleItem>();
 
@@ -32,8 +32,8 @@ namespace DorreTor.Game
         public override void ManipulationStarted(System.Windows.Point e)
         {
             unit = Math.Min(Root.PuzzleWidth / Mode, Root.PuzzleHeight / Mode) / 10.0;
-            source.X = 0;
-            source.Y = 0;
+            totalDrag.X = 0;
+            totalDrag.Y = 0;
             point.X = e.X;
             point.Y = e.Y;
             moving = 0;
@@ -128,24 +128,24 @@ namespace DorreTor.Game
 
         public override void ManipulationUpdated(System.Windows.Point e)
         {
-            // point holds the last position; source accumulates the total drag since the start.
+            // point holds the last position; totalDrag accumulates the total drag since the start.
             double offx = e.X - point.X;
             double offy = e.Y - point.Y;
             point.X = e.X;
             point.Y = e.Y;
-            source.X += offx;
-            source.Y += offy;
+            totalDrag.X += offx;
+            totalDrag.Y += offy;
 
             // Direction locks once the drag passes unit on either axis. The larger axis wins and a
             // tie counts as a row. From then on, the line follows only that axis's delta.
-            if (moving != 0 || Math.Max(Math.Abs(source.X), Math.Abs(source.Y)) > unit)
+            if (moving != 0 || Math.Max(Math.Abs(totalDrag.X), Math.Abs(totalDrag.Y)) > unit)
             {
                 if (moving == 0)
                 {
                     int range_start = -1;
                     int range_end = -1;
                     int range_step = -1;
-                    if (Math.Abs(source.X) < Math.Abs(source.Y))
+                    if (Math.Abs(totalDrag.X) < Math.Abs(totalDrag.Y))
                     {//col move
                         moving = -1;
                         range_start = index % Mode;
