@@ -320,8 +320,8 @@ namespace DorreTor.Data
                 string detail = null;
                 if (App.CurrentApp.Api != null)
                 {
-                    var addr = fi.Name.LastIndexOf('.');
-                    var name = fi.Name.Substring(0, addr);
+                    var dot = fi.Name.LastIndexOf('.');
+                    var name = fi.Name.Substring(0, dot);
                     if (regex.IsMatch(name))
                     {
                         detail = App.CurrentApp.Api.more.showinfo.Replace("{key}", name);
