@@ -591,8 +591,7 @@ namespace DorreTor.Data
             System.Linq.Expressions.MemberExpression propertyExpression = expression.Body as System.Linq.Expressions.MemberExpression;
             if (propertyExpression != null)
             {
-                string value = propertyExpression.Member.Name;
-                propertyChangedBase.NotifyPropertyChanged(value);
+                propertyChangedBase.NotifyPropertyChanged(propertyExpression.Member.Name);
             }
             else
             {
