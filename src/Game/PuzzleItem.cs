@@ -18,14 +18,14 @@ namespace DorreTor.Game
         public double ScreenHeight;
         public double UnitWidth;   //屏幕宽除以拼图模式
         public double UnitHeight;  //屏幕高除以拼图模式
-        private int mode = 4;
+        private int mode = IPuzzle.Mode;
         /// <summary>
         /// 拼图子项目
         /// </summary>
         /// <param name="i">拼图编号</param>
         public PuzzleItem(int i)
         {
-            mode = 4;
+            mode = IPuzzle.Mode;
             Number = i; //拼图编号
             Index = i;  //拼图索引
             // 640x480 sets the tile geometry until Reset receives a positive size.
