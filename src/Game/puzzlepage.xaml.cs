@@ -100,7 +100,7 @@ namespace DorreTor.Game
                 // In block mode, tile 0 is the empty slot. It is drawn black and gets no picture.
                 if (i == 0 && puzzle.BlockMode)
                 {
-                    p.BackBorder.Background = new SolidColorBrush(Color.FromArgb(0xff, 0x00, 0x00, 0x00));
+                    p.BackBorder.Background = new SolidColorBrush(Colors.Black);
                 }
                 else
                 {
