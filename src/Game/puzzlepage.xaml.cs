@@ -162,11 +162,11 @@ namespace DorreTor.Game
         /// <returns></returns>  
         public int[] RandomOrder(int min, int max)
         {
-            int[] arr1 = new int[max];
-            int[] arr2 = new int[max - min];
+            int[] order = new int[max];
+            int[] remaining = new int[max - min];
             for (int i = min; i < max; i++)
             {
-                arr2[i - min] = i;
+                remaining[i - min] = i;
             }
             Random ran = new Random((int)DateTime.Now.Ticks);
             //i 为循环次数  
@@ -174,12 +174,12 @@ namespace DorreTor.Game
             for (int i = min; i < max; i++)
             {
                 int k = ran.Next(len);
-                int r = arr2[k];
-                arr1[i] = r;
+                int r = remaining[k];
+                order[i] = r;
                 //重排数组  
-                for (int j = k; j < arr2.Length - 1; j++)
+                for (int j = k; j < remaining.Length - 1; j++)
                 {
-                    arr2[j] = arr2[j + 1];
+                    remaining[j] = remaining[j + 1];
                 }
                 len--;
             }
@@ -189,25 +189,25 @@ namespace DorreTor.Game
             {
                 if (i < min)
                 {
-                    arr1[i] = i;
+                    order[i] = i;
                 }
-                else if (i == arr1[i])
+                else if (i == order[i])
                 {
-                    if (i == arr1.Length - 1)
+                    if (i == order.Length - 1)
                     {
-                        t = arr1[i];
-                        arr1[i] = arr1[i - 1];
-                        arr1[i - 1] = t;
+                        t = order[i];
+                        order[i] = order[i - 1];
+                        order[i - 1] = t;
                     }
                     else
                     {
-                        t = arr1[i];
-                        arr1[i] = arr1[i + 1];
-                        arr1[i + 1] = t;
+                        t = order[i];
+                        order[i] = order[i + 1];
+                        order[i + 1] = t;
                     }
                 }
             }
-            return arr1;
+            return order;
         }
         /// <summary>
         /// Entry s[i] is the starting slot of tile i. In block mode tile 0 stays in slot 0 and is
