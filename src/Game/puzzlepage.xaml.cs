@@ -174,8 +174,7 @@ namespace DorreTor.Game
             for (int i = min; i < max; i++)
             {
                 int k = ran.Next(len);
-                int r = remaining[k];
-                order[i] = r;
+                order[i] = remaining[k];
                 //重排数组  
                 for (int j = k; j < remaining.Length - 1; j++)
                 {
