@@ -18,7 +18,7 @@ namespace DorreTor
     /// Binding source for the random transition. Each read of X, Y, Angle, AngleX or AngleY draws a
     /// new value, so Rand only raises change notifications to make bindings read fresh ones.
     /// </summary>
-    public class St : System.ComponentModel.INotifyPropertyChanged
+    public class RandomTransition : System.ComponentModel.INotifyPropertyChanged
     {
         public interface WH
         {
@@ -27,7 +27,7 @@ namespace DorreTor
         }
 
         public WH wh;
-        public St(WH wh)
+        public RandomTransition(WH wh)
         {
             this.wh = wh;
         }
@@ -107,9 +107,9 @@ namespace DorreTor
     /// <summary>
     /// FilmPage.xaml 的交互逻辑
     /// </summary>
-    public partial class FilmPage : Page, St.WH
+    public partial class FilmPage : Page, RandomTransition.WH
     {
-        public St S { get; set; }
+        public RandomTransition S { get; set; }
         DispatcherTimer timer;
 
         /// <summary>
@@ -126,7 +126,7 @@ namespace DorreTor
         public FilmPage(IList<ApiItem> list, ApiItem item,string url=null)
         {
             InitializeComponent();
-            S = new St(this);
+            S = new RandomTransition(this);
             DataContext = S;
 
             Sleep = (int)RegistryHelper.Get("FilmSleep", Sleep);
