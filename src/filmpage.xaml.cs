@@ -20,16 +20,16 @@ namespace DorreTor
     /// </summary>
     public class RandomTransition : System.ComponentModel.INotifyPropertyChanged
     {
-        public interface WH
+        public interface ISizeSource
         {
-            double W();
-            double H();
+            double GetWidth();
+            double GetHeight();
         }
 
-        public WH wh;
-        public RandomTransition(WH wh)
+        public ISizeSource sizeSource;
+        public RandomTransition(ISizeSource sizeSource)
         {
-            this.wh = wh;
+            this.sizeSource = sizeSource;
         }
 
         /// <summary>
@@ -59,15 +59,15 @@ namespace DorreTor
         {
             get
             {
-                // Up to two widths either side: with W 1000 and Seed 0.5 this gives 1000.
-                return Seed * wh.W() * 2;
+                // Up to two widths either side: with width 1000 and Seed 0.5 this gives 1000.
+                return Seed * sizeSource.GetWidth() * 2;
             }
         }
         public double Y
         {
             get
             {
-                return Seed * wh.H() * 2;
+                return Seed * sizeSource.GetHeight() * 2;
             }
         }
         public double Angle
@@ -107,7 +107,7 @@ namespace DorreTor
     /// <summary>
     /// FilmPage.xaml 的交互逻辑
     /// </summary>
-    public partial class FilmPage : Page, RandomTransition.WH
+    public partial class FilmPage : Page, RandomTransition.ISizeSource
     {
         public RandomTransition S { get; set; }
         DispatcherTimer timer;
@@ -324,11 +324,11 @@ namespace DorreTor
             }
         }
 
-        public double W()
+        public double GetWidth()
         {
             return Root.ActualWidth;
         }
-        public double H()
+        public double GetHeight()
         {
             return Root.ActualHeight;
         }
