@@ -109,7 +109,7 @@ namespace DorreTor
     /// </summary>
     public partial class FilmPage : Page, RandomTransition.ISizeSource
     {
-        public RandomTransition S { get; set; }
+        public RandomTransition Transition { get; set; }
         DispatcherTimer timer;
 
         /// <summary>
@@ -126,8 +126,8 @@ namespace DorreTor
         public FilmPage(IList<ApiItem> list, ApiItem item,string url=null)
         {
             InitializeComponent();
-            S = new RandomTransition(this);
-            DataContext = S;
+            Transition = new RandomTransition(this);
+            DataContext = Transition;
 
             Sleep = (int)RegistryHelper.Get("FilmSleep", Sleep);
             IsLoop = (bool)RegistryHelper.Get("FilmLoop", IsLoop);
@@ -237,7 +237,7 @@ namespace DorreTor
 
             timer.Stop();
             // New random values are published before the storyboards begin.
-            S.Rand();
+            Transition.Rand();
             Storyboard storyboardA = (Storyboard)this.FindResource("StoryA");
             Storyboard storyboardB = (Storyboard)this.FindResource("StoryB");
             // The incoming image is raised above the outgoing one while both animate.
