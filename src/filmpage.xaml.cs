@@ -46,7 +46,7 @@ namespace DorreTor
             OnPropertyChanged("AngleY");
         }
 
-        double Seed
+        double RandomFactor
         {
             get
             {
@@ -59,15 +59,15 @@ namespace DorreTor
         {
             get
             {
-                // Up to two widths either side: with width 1000 and Seed 0.5 this gives 1000.
-                return Seed * sizeSource.GetWidth() * 2;
+                // Up to two widths either side: with width 1000 and RandomFactor 0.5 this gives 1000.
+                return RandomFactor * sizeSource.GetWidth() * 2;
             }
         }
         public double Y
         {
             get
             {
-                return Seed * sizeSource.GetHeight() * 2;
+                return RandomFactor * sizeSource.GetHeight() * 2;
             }
         }
         public double Angle
@@ -75,21 +75,21 @@ namespace DorreTor
             get
             {
                 // Degrees in (-180, 180).
-                return Seed * 180;
+                return RandomFactor * 180;
             }
         }
         public double AngleX
         {
             get
             {
-                return Seed * 180;
+                return RandomFactor * 180;
             }
         }
         public double AngleY
         {
             get
             {
-                return Seed * 180;
+                return RandomFactor * 180;
             }
         }
 
