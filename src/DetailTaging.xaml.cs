@@ -112,7 +112,7 @@ namespace DorreTor
             Tageds = new ObservableCollection<ApiTag>();
         }
 
-        public void Request2(ApiItem item)
+        public void RequestTags(ApiItem item)
         {
             Http.Get(item.user.addtag, (html) =>
             {
@@ -157,13 +157,13 @@ namespace DorreTor
 
                         item.share = result.share;
 
-                        Request2(item);
+                        RequestTags(item);
                     }
                 });
             }
             else
             {
-                Request2(item);
+                RequestTags(item);
             }
         }
 
