@@ -122,11 +122,11 @@ namespace DorreTor
 		/// Set once a batch download is confirmed and never cleared here, so each page instance
 		/// downloads at most once.
 		/// </summary>
-		private bool flag;
+		private bool downloadStarted;
 
 		private void Download(object sender, RoutedEventArgs e)
 		{
-			if (flag) return;
+			if (downloadStarted) return;
 
 			if (!OAuth.Auth.Current.IsVip)
 			{
@@ -136,7 +136,7 @@ namespace DorreTor
 
 			if (MessageBox.Show("将专题批量下载到本地文件夹", "批量下载", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
 			{
-				this.flag = true;
+				this.downloadStarted = true;
 				Download(this.mUrl);
 			}
 		}
