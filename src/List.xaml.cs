@@ -42,18 +42,18 @@ namespace DorreTor
         /// list asks for the pages after it. The inner lists raise the same routed event, so only
         /// the tab control's own changes count.
         /// </summary>
-        private void tabControl1_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void tabControl_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (e.OriginalSource != tabControl1) return;
-            if (tabItem2.IsSelected && data.HotList.Count == 0) data.request(ListData.TRequestType.KHot);
-            if (tabItem3.IsSelected && data.RecommendList.Count == 0) data.request(ListData.TRequestType.KRecommend);
+            if (e.OriginalSource != tabControl) return;
+            if (tabHot.IsSelected && data.HotList.Count == 0) data.request(ListData.TRequestType.KHot);
+            if (tabRecommend.IsSelected && data.RecommendList.Count == 0) data.request(ListData.TRequestType.KRecommend);
         }
 
         void data_TagsTabEvent(bool recommend, bool category)
         {
             // A tab is removed only when its flag is false, so tabs are never added back here.
-            if (category == false) tabControl1.Items.Remove(tabItem4);
-            if (recommend == false) tabControl1.Items.Remove(tabItem3);
+            if (category == false) tabControl.Items.Remove(tabCategory);
+            if (recommend == false) tabControl.Items.Remove(tabRecommend);
         }
 
         private void tagList_SelectionChanged(object sender, SelectionChangedEventArgs e)
