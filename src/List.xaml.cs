@@ -72,7 +72,7 @@ namespace DorreTor
             App.NavigationWindow.GoBack();
         }
 
-        private void listbox1_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void newestList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // The -1 guard skips the event raised by the reset below. Clearing the selection lets
             // the same item be picked again.
@@ -85,7 +85,7 @@ namespace DorreTor
             list.SelectedIndex = -1;
         }
 
-        private void listbox2_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void hotList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             var list = sender as ListBox;
             if (list.SelectedIndex == -1) return;
@@ -95,7 +95,7 @@ namespace DorreTor
             list.SelectedIndex = -1;
         }
 
-        private void listbox3_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void recommendList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             var list = sender as ListBox;
             if (list.SelectedIndex == -1) return;
