@@ -44,14 +44,14 @@ namespace DorreTor
 				mode = "auto";
 			}
 
-			for (int i = 0; i < this.tabControl1.Items.Count; i++)
+			for (int i = 0; i < this.tabControl.Items.Count; i++)
 			{
-				TabItem item = (this.tabControl1.Items[i] as TabItem);
+				TabItem item = (this.tabControl.Items[i] as TabItem);
 
 				// The fourth tab has no Tag, so it can't be chosen through this constructor.
 				if (item.Tag != null && mode.Equals(item.Tag))
 				{
-					this.tabControl1.SelectedIndex = i;
+					this.tabControl.SelectedIndex = i;
 					break;
 				}
 			}
@@ -79,11 +79,11 @@ namespace DorreTor
 		{
 			Common.SetTheme(true);
 		}
-		private void tabControl1_SelectionChanged(object sender, SelectionChangedEventArgs e)
+		private void tabControl_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
 			// Index 2 is the "auto" tab and index 3 is the sources tab. Reordering tabs in the
 			// XAML breaks these checks.
-			if (tabControl1.SelectedIndex == 2)
+			if (tabControl.SelectedIndex == 2)
 			{
 				if (RegistryHelper.AutoChanged && Common.AutoProcess == null)
 				{
@@ -98,7 +98,7 @@ namespace DorreTor
 						}));
 				}
 			}
-			else if (tabControl1.SelectedIndex == 3)
+			else if (tabControl.SelectedIndex == 3)
 			{
 				// Categories are requested every time the sources tab is selected.
 				Data.RequestCategories();
