@@ -45,7 +45,7 @@ namespace DorreTor
             InitializeComponent();
             IsMove = true;
             App.Root = this;
-            App.NavigationWindow = frame1;
+            App.NavigationWindow = frame;
             DorreTor.Module.Common.SetTheme(false);
 
             btnSetup.Visibility = Visibility.Hidden;
@@ -83,7 +83,7 @@ namespace DorreTor
 
             // Saved downloads are loaded at startup and saved again in OnClosing.
             DorreTor.Module.HttpDownloader.Current.Load();
-            frame1.Navigate(new Welcome());
+            frame.Navigate(new Welcome());
         }
 
         void sizeTimer_Tick(object sender, EventArgs e)
@@ -190,7 +190,7 @@ namespace DorreTor
         public bool IsMove { get; set; }
 
         #region Frame事件
-        void frame1_Navigated(object sender, NavigationEventArgs e)
+        void frame_Navigated(object sender, NavigationEventArgs e)
         {
 
             User.Visibility = (e.Content is Welcome || e.Content is WelcomeAd) ? Visibility.Hidden : Visibility.Visible;
@@ -212,16 +212,16 @@ namespace DorreTor
                 {
                     // A full-screen page spans all four rows under the bars, so the bars get an
                     // opaque theme background to stay readable.
-                    frame1.SetValue(Grid.RowProperty, 0);
-                    frame1.SetValue(Grid.RowSpanProperty, 4);
+                    frame.SetValue(Grid.RowProperty, 0);
+                    frame.SetValue(Grid.RowSpanProperty, 4);
                     BottomBar.Margin = new Thickness(0, 0, 0, 0);
                     ((SolidColorBrush)topBar.Background).Color = (Color)App.CurrentApp.Resources["themeBackgroundColor"];
                     ((SolidColorBrush)titleBar.Background).Color = (Color)App.CurrentApp.Resources["themeBackgroundColor"];
                 }
                 else
                 {
-                    frame1.SetValue(Grid.RowProperty, 2);
-                    frame1.SetValue(Grid.RowSpanProperty, 1);
+                    frame.SetValue(Grid.RowProperty, 2);
+                    frame.SetValue(Grid.RowSpanProperty, 1);
                     BottomBar.Margin = new Thickness(5, 5, 5, 5);
                     ((SolidColorBrush)topBar.Background).Color = Colors.Transparent;
                     ((SolidColorBrush)titleBar.Background).Color = Colors.Transparent;
@@ -231,8 +231,8 @@ namespace DorreTor
             {
                 // Pages that are not a CustomPage span rows 0 to 2, under the title bar, with both
                 // bars hidden.
-                frame1.SetValue(Grid.RowProperty, 0);
-                frame1.SetValue(Grid.RowSpanProperty, 3);
+                frame.SetValue(Grid.RowProperty, 0);
+                frame.SetValue(Grid.RowSpanProperty, 3);
                 BottomBar.Margin = new Thickness(0, 0, 0, 0);
                 ((SolidColorBrush)topBar.Background).Color = Colors.Transparent;
                 ((SolidColorBrush)titleBar.Background).Color = Colors.Transparent;
@@ -240,10 +240,10 @@ namespace DorreTor
                 topBar.Visibility = System.Windows.Visibility.Collapsed;
             }
         }
-        void frame1_NavigationFailed(object sender, NavigationFailedEventArgs e)
+        void frame_NavigationFailed(object sender, NavigationFailedEventArgs e)
         {
         }
-        void frame1_Navigating(object sender, NavigatingCancelEventArgs e)
+        void frame_Navigating(object sender, NavigatingCancelEventArgs e)
         {
             // Welcome页不需要动画
             if (e.NavigationMode == System.Windows.Navigation.NavigationMode.Back
@@ -260,12 +260,12 @@ namespace DorreTor
                 // cleared again below, so only that single replay skips the fade.
                 e.Cancel = true;
                 _navArgs = e;
-                // 让frame1不可按
-                frame1.IsHitTestVisible = false;
+                // 让frame不可按
+                frame.IsHitTestVisible = false;
                 // 制作动画
                 var anima = new DoubleAnimation(0, new Duration(TimeSpan.FromMilliseconds(300)));
                 anima.Completed += FadeOutCompleted;
-                frame1.BeginAnimation(Image.OpacityProperty, anima);
+                frame.BeginAnimation(Image.OpacityProperty, anima);
             }
             _allowDirectNavigation = false;
         }
@@ -273,8 +273,8 @@ namespace DorreTor
         private void FadeOutCompleted(object sender, EventArgs e)
         {
             (sender as AnimationClock).Completed -= FadeOutCompleted;
-            // 把frame1变回可按
-            frame1.IsHitTestVisible = true;
+            // 把frame变回可按
+            frame.IsHitTestVisible = true;
             // 允许直接转向
             _allowDirectNavigation = true;
             // 继承这次转向
@@ -283,41 +283,41 @@ namespace DorreTor
                 case System.Windows.Navigation.NavigationMode.New://告诉导航器应该导航到新页面
                     if (_navArgs.Uri != null)
                     {
-                        frame1.Navigate(_navArgs.Uri);
+                        frame.Navigate(_navArgs.Uri);
                     }
                     else
                     {
-                        frame1.Navigate(_navArgs.Content);
+                        frame.Navigate(_navArgs.Content);
                     }
                     break;
                 case System.Windows.Navigation.NavigationMode.Back:
-                    var content = frame1.Content;
+                    var content = frame.Content;
                     if (content is CustomPage)
                     {
                         ((CustomPage)content).DestroyFlag = true;
                     }
                     // Going back onto Welcome is not replayed, so the frame stays on the current
                     // page after the fade.
-                    if (frame1.CanGoBack && !(_navArgs.Content is Welcome))
+                    if (frame.CanGoBack && !(_navArgs.Content is Welcome))
                     {
-                        frame1.GoBack();
+                        frame.GoBack();
                     }
                     break;
                 case System.Windows.Navigation.NavigationMode.Forward:
-                    if (frame1.CanGoForward)
+                    if (frame.CanGoForward)
                     {
-                        frame1.GoForward();
+                        frame.GoForward();
                     }
                     break;
                 case System.Windows.Navigation.NavigationMode.Refresh:
-                    this.frame1.Refresh();
+                    this.frame.Refresh();
                     break;
             }
             // 然后再更新UI线程上的Grid且恢复透明度，让它们错开点便可以消除卡顿
             Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Loaded, new ThreadStart(delegate
             {
                 var anima = new DoubleAnimation(1, new Duration(TimeSpan.FromMilliseconds(200)));
-                frame1.BeginAnimation(Image.OpacityProperty, anima);
+                frame.BeginAnimation(Image.OpacityProperty, anima);
             }));
         }
         #endregion
@@ -409,7 +409,7 @@ namespace DorreTor
         //设置
         void btnSetup_Click(object sender, RoutedEventArgs e)
         {
-            frame1.Navigate(new Setup());
+            frame.Navigate(new Setup());
         }
         #endregion
 
@@ -471,10 +471,10 @@ namespace DorreTor
         void GoBack(object sender, RoutedEventArgs e)
         {
             // Back is refused while the current navigation's content is Master.
-            if (frame1.CanGoBack
+            if (frame.CanGoBack
                 && !(_navArgs.Content is Master))
             {
-                frame1.GoBack();
+                frame.GoBack();
             }
         }
 
@@ -585,7 +585,7 @@ namespace DorreTor
         public bool IsShowBar
         {
             // The setter switches all three bars together and overrides the per-page visibility
-            // set in frame1_Navigated.
+            // set in frame_Navigated.
             set
             {
                 var visibility = value ? Visibility.Visible : Visibility.Collapsed;
