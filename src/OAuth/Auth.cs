@@ -335,7 +335,7 @@ namespace DorreTor.OAuth
             Cookie = string.Empty;
         }
 
-        public string Make(string url) {
+        public string AddCookieToUrl(string url) {
             if (string.IsNullOrEmpty(Cookie)) {
                 return url;
             }
