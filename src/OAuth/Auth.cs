@@ -41,7 +41,7 @@ namespace DorreTor.OAuth
 
         public event Auth.LoginDelegate Login;
 
-        public Dictionary<string, ISend> Reflection = new Dictionary<string, ISend>();
+        public Dictionary<string, ISend> Senders = new Dictionary<string, ISend>();
 
         private Dictionary<string, SendMethod> methods = new Dictionary<string, SendMethod>();
 
@@ -51,8 +51,8 @@ namespace DorreTor.OAuth
         {
             CookieJar = new CookieContainer();
             CookieJar.Add(Module.Http.Host, new Cookie("lwc", string.Empty));
-            Reflection.Add("tencent", new QQ());
-            Reflection.Add("weibo", new Sina());
+            Senders.Add("tencent", new QQ());
+            Senders.Add("weibo", new Sina());
             
             LoadFromFile();
         }
@@ -90,7 +90,7 @@ namespace DorreTor.OAuth
 
                     makeCookieStore(oAuth);
 
-                    foreach (var pair in Reflection) {
+                    foreach (var pair in Senders) {
                         pair.Value.setOAuth(null);
                     }
 
@@ -141,9 +141,9 @@ namespace DorreTor.OAuth
             ShareMenu = null;
 
             foreach (var oauth in this.oAuth.oauth) {
-                if (this.Reflection.ContainsKey(oauth.source)) {
+                if (this.Senders.ContainsKey(oauth.source)) {
                     try {
-                        var item = this.Reflection[oauth.source];
+                        var item = this.Senders[oauth.source];
                         item.setOAuth(oauth);
 
                         foreach(var share in oauth.share) {
@@ -184,7 +184,7 @@ namespace DorreTor.OAuth
             this.oAuth = null;
             clearCookies();
 
-            foreach (var pair in this.Reflection) {
+            foreach (var pair in this.Senders) {
                 pair.Value.setOAuth(null);
             }
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace DorreTor.OAuth
 {
     /// <summary>
-    /// One bound share account. source names the ISend in Auth.Reflection, oauth_url is the page
+    /// One bound share account. source names the ISend in Auth.Senders, oauth_url is the page
     /// that binds the account again, and share lists what it can send.
     /// </summary>
     public class UserOAuth
