@@ -340,7 +340,7 @@ namespace DorreTor
                 {
                     // Any match gets a custom message and is brought to the front, and no new copy
                     // starts.
-                    Win32Api.SendMessage(p.MainWindowHandle, 1024, IntPtr.Zero, IntPtr.Zero);
+                    Win32Api.SendMessage(p.MainWindowHandle, Win32Api.WM_USER, IntPtr.Zero, IntPtr.Zero);
                     Win32Api.SetForegroundWindow(p.MainWindowHandle);
                     hasDown = false;
                 }

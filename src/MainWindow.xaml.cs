@@ -128,7 +128,7 @@ namespace DorreTor
                     sizeTimer.Stop();
                     sizeTimer.Start();
                     break;
-                case 0x400:
+                case Win32Api.WM_USER:
                     if (WindowState == System.Windows.WindowState.Minimized)
                     {
                         WindowState = System.Windows.WindowState.Normal;
