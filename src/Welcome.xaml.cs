@@ -204,7 +204,7 @@ namespace DorreTor {
 
                         url += "&width=" + width;
                         url += "&height=" + height;
-                        url += "&client_id=1004";
+                        url += "&client_id=" + App.clientId;
                         url += "&channel=" + channel;
                         url += "&uuid=" + UUID;
                         url += "&screen_width=" + width;
@@ -214,7 +214,7 @@ namespace DorreTor {
                         url += "&bizhi_width=" + App.CurrentApp.ApiInit.bizhi_width;
                         url += "&bizhi_height=" + App.CurrentApp.ApiInit.bizhi_height;
                         url += "&language=" + System.Globalization.CultureInfo.CurrentUICulture.Name;
-                        url += "&version_code=" + 23;
+                        url += "&version_code=" + App.versionCode;
                         url += "&runtime_version=" + Uri.EscapeDataString(System.Environment.Version.ToString());
                         url += "&os_version=" + Uri.EscapeDataString(Environment.OSVersion.Version.ToString());
                         Http.Get(url, HttpComplate, Welcome.KRoot);

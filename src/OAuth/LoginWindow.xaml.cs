@@ -150,7 +150,7 @@ namespace DorreTor.OAuth
         }
 
         public int get_version() {
-            return 23;
+            return App.versionCode;
         }
 
         public string get_channel() {
@@ -166,7 +166,7 @@ namespace DorreTor.OAuth
         }
 
         public string get_client_id(){
-            return "1004";
+            return App.clientId;
         }
 
         #endregion C#->JS
