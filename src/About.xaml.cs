@@ -24,7 +24,7 @@ namespace DorreTor
         /// </summary>
         public String Version
         {
-            get { return "2.1.5"; }
+            get { return App.version; }
         }
 
         /// <summary>
