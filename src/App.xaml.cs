@@ -207,7 +207,7 @@ namespace DorreTor
                     if (myResponse.StatusCode == HttpStatusCode.OK) current = 0;
                     using (Stream sr = myResponse.GetResponseStream())
                     {
-                        Int64 totalBytes = Int64.Parse(myResponse.Headers[HttpResponseHeader.ContentLength]) + (Int64)current;
+                        Int64 totalBytes = Int64.Parse(myResponse.Headers[HttpResponseHeader.ContentLength]) + current;
                         Int64 stopPos = current;
                         using (FileStream fs = new FileStream(file, current == 0 ? FileMode.Create : FileMode.Append))
                         {

@@ -38,7 +38,7 @@ namespace DorreTor.upload
 			if (lb.SelectedIndex == -1) return;
 
 			ApiArtist artist = lb.SelectedItem as ApiArtist;
-			((ListBox)sender).SelectedIndex = -1;
+			lb.SelectedIndex = -1;
 
 			if (string.IsNullOrEmpty(artist.number)) return;
 			// busy is shared with Load, so opening an item and reloading the list never overlap.
