@@ -241,8 +241,7 @@ namespace DorreTor
             bool IsAuto = false;
             if (RegistryHelper.AutoChanged && Common.AutoProcess != null)
             {
-                DateTime now = DateTime.Now;
-                RegistryHelper.AutoLast = now.ToString();
+                RegistryHelper.AutoLast = DateTime.Now.ToString();
                 IsAuto = true;
             }
             string batContent = null;

@@ -161,8 +161,7 @@ namespace DorreTor.OAuth
             var dict = Common.GetDisplaySize();
             var size = new ScreenSize(dict.Width, dict.Height);
 
-            var str = JsonParser.Encode(size);
-            return str;
+            return JsonParser.Encode(size);
         }
 
         public string get_client_id(){
