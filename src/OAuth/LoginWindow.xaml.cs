@@ -158,8 +158,8 @@ namespace DorreTor.OAuth
         }
 
         public string get_resolution() {
-            var dict = Common.GetDisplaySize();
-            var size = new ScreenSize(dict.Width, dict.Height);
+            var display = Common.GetDisplaySize();
+            var size = new ScreenSize(display.Width, display.Height);
 
             return JsonParser.Encode(size);
         }
