@@ -113,14 +113,14 @@ namespace DorreTor
                     }
 
                     // If the flag cannot be read, this stays false and the window keeps running.
-                    bool autoChanged = false;
+                    bool autoOff = false;
                     try
                     {
                         //是否开启本功能
-                        autoChanged = !Module.RegistryHelper.AutoChanged;
+                        autoOff = !Module.RegistryHelper.AutoChanged;
                     }
                     catch { }
-                    if (autoChanged)
+                    if (autoOff)
                     {
                         Close();
                         return;
