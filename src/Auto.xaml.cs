@@ -215,7 +215,7 @@ namespace DorreTor
                 notify.targetNotifyIcon.ContextMenu.MenuItems.Add(menu);
 
                 var item = new System.Windows.Forms.MenuItem("退出");
-                item.Click += new EventHandler(Auto_Click);
+                item.Click += new EventHandler(menuExit_Click);
                 notify.targetNotifyIcon.ContextMenu.MenuItems.Add(item);
 
                 System.Resources.ResourceManager rm = new System.Resources.ResourceManager(typeof(DorreTor.Properties.Resources));
@@ -308,7 +308,7 @@ namespace DorreTor
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        void Auto_Click(object sender, System.EventArgs e)
+        void menuExit_Click(object sender, System.EventArgs e)
         {
             if (MessageBox.Show("如果退出将失去自动更换壁纸功能，真的退出吗？", "要退出吗？",
                 MessageBoxButton.OKCancel) == MessageBoxResult.OK)
