@@ -333,7 +333,7 @@ namespace DorreTor
         {
             // Looks among processes with this executable's name for a window with the given title.
             var list = System.Diagnostics.Process.GetProcessesByName(System.Diagnostics.Process.GetCurrentProcess().ProcessName);
-            bool hasDown = true;
+            bool startNew = true;
             foreach (var p in list)
             {
                 if (p.MainWindowTitle == "爱壁纸HD")
@@ -342,11 +342,11 @@ namespace DorreTor
                     // starts.
                     Win32Api.SendMessage(p.MainWindowHandle, Win32Api.WM_USER, IntPtr.Zero, IntPtr.Zero);
                     Win32Api.SetForegroundWindow(p.MainWindowHandle);
-                    hasDown = false;
+                    startNew = false;
                 }
                 p.Dispose();
             }
-            if (hasDown)
+            if (startNew)
             {
                 // No matching window was found, so a new copy of this executable is launched.
                 System.Diagnostics.Process process = new System.Diagnostics.Process();
