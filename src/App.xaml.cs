@@ -178,11 +178,11 @@ namespace DorreTor
             worker.DoWork += (s, e) =>
             {
                 string dUrl = (string)((object[])e.Argument)[0];
-                bool ddd = (bool)((object[])e.Argument)[1];
+                bool resume = (bool)((object[])e.Argument)[1];
                 BackgroundWorker wk = s as BackgroundWorker;
                 Int64 current = 0;
                 var file = Path.Combine(Common.TempFolder, Common.UserMd5(dUrl) + ".bak");
-                if (ddd)
+                if (resume)
                 {
                     if (File.Exists(file))
                     {
