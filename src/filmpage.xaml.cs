@@ -167,13 +167,13 @@ namespace DorreTor
         void Next(bool wait = true)
         {
             var time = DateTime.Now;
-            var ss = new Uri( mList[index].image.big ?? mList[index].image.small);
+            var uri = new Uri( mList[index].image.big ?? mList[index].image.small);
             // Local files are copied rather than read in place, so the tick always loads the same
             // path.
-            if (ss.Scheme.Equals("file", StringComparison.OrdinalIgnoreCase))
+            if (uri.Scheme.Equals("file", StringComparison.OrdinalIgnoreCase))
             {
                 string f = Path.Combine(Common.SettingsFolder, "film.jpg");
-                File.Copy(ss.LocalPath, f, true);
+                File.Copy(uri.LocalPath, f, true);
                 var ticks = (time.AddSeconds(Sleep) - DateTime.Now).Ticks;
                 if (ticks < 0 || wait == false) ticks = 0;
                 timer.Stop();
@@ -192,7 +192,7 @@ namespace DorreTor
                     string f = Path.Combine(Common.SettingsFolder, "film.jpg");
                     // WebP is decoded and re-encoded as JPEG at quality 90 before writing. Other
                     // formats are written as downloaded.
-                    if (WebP.IsWebP(ss.AbsoluteUri))
+                    if (WebP.IsWebP(uri.AbsoluteUri))
                     {
                         var bs = WebP.Get(e.Result);
                         var encoder = new JpegBitmapEncoder();
@@ -217,7 +217,7 @@ namespace DorreTor
                     timer.Start();
                 }
             });
-            c.DownloadDataAsync(ss);
+            c.DownloadDataAsync(uri);
         }
 
         int index = 0;
