@@ -156,10 +156,10 @@ namespace DorreTor
                 if (dict != null && dict.Count > 0)
                 {
 
-                    var rand = new Random((int)DateTime.Now.Ticks).Next(dict.Count);
+                    var index = new Random((int)DateTime.Now.Ticks).Next(dict.Count);
 
 
-                    String key = dict.Keys.ToArray()[rand];
+                    String key = dict.Keys.ToArray()[index];
 
                     FileInfo fi = new FileInfo(Path.Combine(dir.FullName, key));
                     if (fi.Exists && fi.Length > 0)
