@@ -98,7 +98,7 @@ namespace DorreTor
 
                         ImageBrush brush = new ImageBrush(bmp);
                         brush.Stretch = Stretch.UniformToFill;
-                        ToastContent.Background = brush;
+                        PopupContent.Background = brush;
                     }
                     catch (Exception)
                     {
