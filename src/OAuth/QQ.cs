@@ -31,16 +31,16 @@ namespace DorreTor.OAuth
 
         public void add_share(string image, string url, string content, Action<IResult> action)
         {
-            IDictionary<string,string> nameValueCollection = new Dictionary<string, string>();
+            IDictionary<string,string> postData = new Dictionary<string, string>();
 
             // Reads mAuth without a check, so call available() first or a null auth throws here.
-            nameValueCollection.Add("access_token", mAuth.access_token);
-            nameValueCollection.Add("oauth_consumer_key", "YOUR_QQ_APP_ID");
-            nameValueCollection.Add("openid", mAuth.openid);
-            nameValueCollection.Add("title", content);
-			nameValueCollection.Add("url", url);
-            nameValueCollection.Add("images", image);
-            Http.Post(postUrl, nameValueCollection, r =>
+            postData.Add("access_token", mAuth.access_token);
+            postData.Add("oauth_consumer_key", "YOUR_QQ_APP_ID");
+            postData.Add("openid", mAuth.openid);
+            postData.Add("title", content);
+			postData.Add("url", url);
+            postData.Add("images", image);
+            Http.Post(postUrl, postData, r =>
             {
                 // The callback may be null; the reply is then parsed nowhere and dropped.
                 if (action != null) { action(JsonParser.Parse<QQResult>(r)); }

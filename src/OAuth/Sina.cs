@@ -42,12 +42,12 @@ namespace DorreTor.OAuth
         /// </summary>
         public void add_share(string image, string url, string content, Action<IResult> action)
         {
-            IDictionary<string, string> nameValueCollection = new Dictionary<string, string>();
+            IDictionary<string, string> postData = new Dictionary<string, string>();
 
             // Reads mAuth without a check, so call available() first or a null auth throws here.
-            nameValueCollection.Add("access_token", mAuth.access_token);
-            nameValueCollection.Add("status", string.Format("{0} {1}", content, url));
-            Http.Post(postUrl, nameValueCollection, r =>
+            postData.Add("access_token", mAuth.access_token);
+            postData.Add("status", string.Format("{0} {1}", content, url));
+            Http.Post(postUrl, postData, r =>
             {
                 if (action != null) { action(JsonParser.Parse<SinaResult>(r)); }
             });
