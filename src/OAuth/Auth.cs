@@ -159,7 +159,7 @@ namespace DorreTor.OAuth
                             m.method = method;
                             m.id = share.id;
                             m.name = share.name;
-                            m.token = oauth.oauth_url;
+                            m.oauth_url = oauth.oauth_url;
 
                             this.methods.Add(string.Format("{0}-{1}", oauth.source, share.call), m);
                         }

@@ -5,7 +5,7 @@ namespace DorreTor.OAuth
     /// <summary>
     /// A share menu entry built by Auth.updateMethod. method is the sender's
     /// (string image, string url, string content, Action&lt;IResult&gt;) method that source runs,
-    /// and token is the account's oauth_url, where an expired sign-in is renewed.
+    /// and oauth_url is the account's binding page, where an expired sign-in is renewed.
     /// </summary>
     public class SendMethod
     {
@@ -13,6 +13,6 @@ namespace DorreTor.OAuth
         public MethodInfo method { get; set; }
         public string id { get; set; }
         public string name { get; set; }
-        public string token { get; set; }
+        public string oauth_url { get; set; }
     }
 }

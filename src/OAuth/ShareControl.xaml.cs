@@ -72,7 +72,7 @@ namespace DorreTor.OAuth
 
         /// <summary>
         /// An account that is no longer bound, or whose sign-in expired, is sent to the binding
-        /// page (the method's token) instead. Any other failure leaves the popup open to retry.
+        /// page (the method's oauth_url) instead. Any other failure leaves the popup open to retry.
         /// </summary>
         private void Send(object sender, RoutedEventArgs e)
         {
@@ -108,7 +108,7 @@ namespace DorreTor.OAuth
         {
             Toast.Show("授权已失效，请重新授权");
             App.Root.PopupCancel(this);
-            Auth.Current.login(App.Root, mMethod.token);
+            Auth.Current.login(App.Root, mMethod.oauth_url);
         }
 
         private void Close(object sender, RoutedEventArgs e)
